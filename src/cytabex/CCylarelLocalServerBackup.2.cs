@@ -936,14 +936,14 @@ namespace CytaBex
             try
             {
                 string sPassword = strpassword;
-                RunspaceConfiguration rsc = RunspaceConfiguration.Create();
+                InitialSessionState rsc = InitialSessionState.CreateDefault();
                 PSSnapInException PSError = null;
                 if (isExchangeServer2013())
                 {
-                    // The snap-in is added to the runspace configuration instead of being loaded
-                    // by script, so New-Mailbox can be added as a Command object. Any
-                    // PSSnapInException is reported through PSError but never checked.
-                    rsc.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.E2010", out PSError);
+                    // The snap-in is imported by the initial session state instead of being loaded
+                    // by script, so New-Mailbox can be added as a Command object. An import
+                    // failure does not stop the runspace from opening and is never checked.
+                    rsc.ImportPSModule(new[] { "Microsoft.Exchange.Management.PowerShell.E2010" });
                 }
                 Runspace rs = RunspaceFactory.CreateRunspace(rsc);
                 rs.Open();
@@ -1192,11 +1192,11 @@ namespace CytaBex
         {
             try
             {
-                RunspaceConfiguration rsc = RunspaceConfiguration.Create();
+                InitialSessionState rsc = InitialSessionState.CreateDefault();
                 PSSnapInException PSError = null;
                 if (isExchangeServer2013())
                 {
-                    rsc.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.E2010", out PSError);
+                    rsc.ImportPSModule(new[] { "Microsoft.Exchange.Management.PowerShell.E2010" });
                 }
                 Runspace rs = RunspaceFactory.CreateRunspace(rsc);
                 rs.Open();

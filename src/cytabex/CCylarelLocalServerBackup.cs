@@ -2005,20 +2005,20 @@ Get-Mailbox *username*";
             try
             {
                 string password = strpassword;
-                // Unlike the scripted methods, the snap-in is added to the runspace configuration.
-                // If it is missing, AddPSSnapIn throws and the error is returned as text rather
-                // than ignored. Any warning is written to warning and not inspected.
-                RunspaceConfiguration runspaceConfiguration = RunspaceConfiguration.Create();
+                // Unlike the scripted methods, the snap-in is imported by the initial session state.
+                // If it cannot be imported, the runspace still opens, New-Mailbox fails when the
+                // pipeline runs, and that error is returned as text rather than ignored.
+                InitialSessionState runspaceConfiguration = InitialSessionState.CreateDefault();
                 PSSnapInException warning = null;
 
                 bool ExchangeServer2010 = isExchangeServer2010();
                 if (!ExchangeServer2010)
                 {
-                    runspaceConfiguration.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out warning);
+                    runspaceConfiguration.ImportPSModule(new[] { "Microsoft.Exchange.Management.PowerShell.Admin" });
                 }
                 else
                 {
-                    runspaceConfiguration.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.E2010", out warning);
+                    runspaceConfiguration.ImportPSModule(new[] { "Microsoft.Exchange.Management.PowerShell.E2010" });
                 }
                 Runspace rs = RunspaceFactory.CreateRunspace(runspaceConfiguration);
                 rs.Open();
@@ -2286,16 +2286,16 @@ Get-Mailbox *username*";
             {
                 // Set-User updates an existing account. The file must identify the account through
                 // an Identity attribute.
-                RunspaceConfiguration runspaceConfiguration = RunspaceConfiguration.Create();
+                InitialSessionState runspaceConfiguration = InitialSessionState.CreateDefault();
                 PSSnapInException warning = null;
                 bool ExchangeServer2010 = isExchangeServer2010();
                 if (!ExchangeServer2010)
                 {
-                    runspaceConfiguration.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out warning);
+                    runspaceConfiguration.ImportPSModule(new[] { "Microsoft.Exchange.Management.PowerShell.Admin" });
                 }
                 else
                 {
-                    runspaceConfiguration.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.E2010", out warning);
+                    runspaceConfiguration.ImportPSModule(new[] { "Microsoft.Exchange.Management.PowerShell.E2010" });
                 }
                 Runspace rs = RunspaceFactory.CreateRunspace(runspaceConfiguration);
                 rs.Open();
