@@ -90,13 +90,14 @@ function New-ResultObject($Record, [string[]]$Properties, [hashtable]$Computed)
 
 function Get-GroupIdentities($Group) { @($Group.Name, "$(Get-HostName)\$($Group.Name)") }
 
+# The last form is the one that the database reports as its identity.
 function Get-DatabaseIdentities($Database)
 {
     if ($Database.StorageGroup)
     {
         @($Database.Name, "$($Database.StorageGroup)\$($Database.Name)", "$(Get-HostName)\$($Database.StorageGroup)\$($Database.Name)")
     }
-    else { @($Database.Name, "$(Get-HostName)\$($Database.Name)") }
+    else { @("$(Get-HostName)\$($Database.Name)", $Database.Name) }
 }
 
 function Get-UserIdentity($User) { "$($User.OrganizationalUnit)/$($User.Name)" }
