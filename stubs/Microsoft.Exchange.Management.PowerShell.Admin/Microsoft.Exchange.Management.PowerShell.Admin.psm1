@@ -104,6 +104,14 @@ function Get-UserIdentity($User) { "$($User.OrganizationalUnit)/$($User.Name)" }
 
 function Get-UserIdentities($User) { @($User.Name, (Get-UserIdentity $User), $User.Alias) }
 
+# A user has a mailbox when it has an alias.
+function Get-MailboxRecords($State) { @($State.Users | Where-Object { $_.Alias }) }
+
+function Find-Mailbox($State, [string]$Identity)
+{
+    Find-Record (Get-MailboxRecords $State) $Identity 'mailbox' ${function:Get-UserIdentities}
+}
+
 function ConvertTo-GroupObject($Group)
 {
     $hostName = Get-HostName
@@ -173,7 +181,7 @@ function Update-RecipientList([string]$Key, [string]$Kind, $Identity)
 {
     $state = Read-State
     $list = Find-Record $state[$Key] (Get-PipedName $Identity) $Kind { param($l) @($l.Name, "\$($l.Name)") }
-    $list.Members = @($state.Users | Where-Object { $_.Alias } | ForEach-Object { Get-UserIdentity $_ } | Sort-Object)
+    $list.Members = @(Get-MailboxRecords $state | ForEach-Object { Get-UserIdentity $_ } | Sort-Object)
     $list.RecipientFilterApplied = $true
     Save-State $state
 }
@@ -333,7 +341,7 @@ function Get-Mailbox
 {
     [CmdletBinding()]
     param([Parameter(Position = 0)] [string] $Identity)
-    $mailboxes = @((Read-State).Users | Where-Object { $_.Alias })
+    $mailboxes = Get-MailboxRecords (Read-State)
     if ($Identity) { $mailboxes = @(Find-Record $mailboxes $Identity 'mailbox' ${function:Get-UserIdentities}) }
     foreach ($mailbox in $mailboxes) { ConvertTo-UserObject $mailbox $true }
 }
@@ -413,7 +421,7 @@ function Add-MailboxPermission
         [switch] $Deny,
         [string] $InheritanceType = 'All')
     $state = Read-State
-    $mailbox = Find-Record @($state.Users | Where-Object { $_.Alias }) $Identity 'mailbox' ${function:Get-UserIdentities}
+    $mailbox = Find-Mailbox $state $Identity
     if (@($state.Users | Where-Object { $_.Name -eq $User }).Count + @($state.Groups | Where-Object { $_ -eq $User }).Count -eq 0)
     {
         throw "The user or group '$User' was not found."
@@ -437,7 +445,7 @@ function Remove-MailboxPermission
         [switch] $Deny,
         [string] $InheritanceType = 'All')
     $state = Read-State
-    $mailbox = Find-Record @($state.Users | Where-Object { $_.Alias }) $Identity 'mailbox' ${function:Get-UserIdentities}
+    $mailbox = Find-Mailbox $state $Identity
     $kept = @($mailbox.Permissions | Where-Object {
         -not ($_.User -eq $User -and $_.Deny -eq [bool]$Deny -and @($_.AccessRights | Where-Object { $AccessRights -contains $_ }).Count) })
     if ($kept.Count -eq @($mailbox.Permissions).Count)
@@ -474,7 +482,7 @@ function Update-EmailAddressPolicy
         # The template names the primary address: %m is the alias, %g the first name, %s the last
         # name; a template that starts with @ is the alias at that domain.
         $template = $policy.EnabledPrimarySMTPAddressTemplate -replace '^SMTP:', ''
-        foreach ($user in @($state.Users | Where-Object { $_.Alias }))
+        foreach ($user in (Get-MailboxRecords $state))
         {
             $address = $template
             if ($address.StartsWith('@')) { $address = $user.Alias + $address }
