@@ -2067,8 +2067,12 @@ Get-Mailbox *username*";
                                         // Only the names listed below become parameters, and they
                                         // are matched case-sensitively, so "alias" is ignored.
                                         // Values stay strings and PowerShell converts them to the
-                                        // parameter type when binding. If the same name appears on
-                                        // two elements, it is added twice.
+                                        // parameter type when binding, except the Boolean
+                                        // ResetPasswordOnNextLogon, which PowerShell does not bind
+                                        // from text: Convert.ToBoolean takes "True" or "False" in
+                                        // any casing, and other text throws, whose message the
+                                        // method returns. If the same name appears on two
+                                        // elements, it is added twice.
                                         if (strAttrName == "Alias")
                                         {
                                             strAttrValue = reader.Value;
@@ -2172,7 +2176,7 @@ Get-Mailbox *username*";
                                         else if (strAttrName == "ResetPasswordOnNextLogon")
                                         {
                                             strAttrValue = reader.Value;
-                                            command.Parameters.Add(strAttrName, strAttrValue);
+                                            command.Parameters.Add(strAttrName, System.Convert.ToBoolean(reader.Value));
                                         }
                                         else if (strAttrName == "SamAccountName")
                                         {

@@ -95,13 +95,14 @@ namespace cytabex.Tests
             {
                 string xml = stub.WriteFile("mailbox.xml",
                     "<Mailbox><User Name=\"Ann Lee\" Alias=\"alee\" FirstName=\"Ann\" LastName=\"Lee\" Unknown=\"x\" Title=\"\" />" +
-                    "<Store Database=\"Mailbox Database\" UserPrincipalName=\"alee@contoso.com\" /></Mailbox>");
+                    "<Store Database=\"Mailbox Database\" UserPrincipalName=\"alee@contoso.com\" ResetPasswordOnNextLogon=\"True\" /></Mailbox>");
 
                 Assert.Equal("", backup.CreateMailbox(xml, "P@ssw0rd"));
 
                 Assert.True(backup.IsMailboxExist("Ann Lee"));
                 Assert.Equal("alee@contoso.com", (string)stub.User("Ann Lee")["UserPrincipalName"]);
                 Assert.Equal("Lee", (string)stub.User("Ann Lee")["LastName"]);
+                Assert.True((bool)stub.User("Ann Lee")["ResetPasswordOnNextLogon"]);
             }
         }
 
