@@ -88,16 +88,28 @@ function New-ResultObject($Record, [string[]]$Properties, [hashtable]$Computed)
     $result
 }
 
-function Get-GroupIdentities($Group) { @($Group.Name, "$(Get-HostName)\$($Group.Name)") }
+# A storage group or database with no Server value is on this machine; one with a Server value
+# belongs to another server of the organisation.
+function Get-RecordServer($Record)
+{
+    if ($Record.Server) { $Record.Server } else { Get-HostName }
+}
+
+function Select-OnServer($Records, [string]$Server)
+{
+    if ($Server) { @($Records | Where-Object { (Get-RecordServer $_) -eq $Server }) } else { @($Records) }
+}
+
+function Get-GroupIdentities($Group) { @($Group.Name, "$(Get-RecordServer $Group)\$($Group.Name)") }
 
 # The last form is the one that the database reports as its identity.
 function Get-DatabaseIdentities($Database)
 {
     if ($Database.StorageGroup)
     {
-        @($Database.Name, "$($Database.StorageGroup)\$($Database.Name)", "$(Get-HostName)\$($Database.StorageGroup)\$($Database.Name)")
+        @($Database.Name, "$($Database.StorageGroup)\$($Database.Name)", "$(Get-RecordServer $Database)\$($Database.StorageGroup)\$($Database.Name)")
     }
-    else { @("$(Get-HostName)\$($Database.Name)", $Database.Name) }
+    else { @("$(Get-RecordServer $Database)\$($Database.Name)", $Database.Name) }
 }
 
 function Get-UserIdentity($User) { "$($User.OrganizationalUnit)/$($User.Name)" }
@@ -107,6 +119,15 @@ function Get-UserIdentities($User) { @($User.Name, (Get-UserIdentity $User), $Us
 # A user has a mailbox when it has an alias.
 function Get-MailboxRecords($State) { @($State.Users | Where-Object { $_.Alias }) }
 
+# As the real Get cmdlets do, an identity that matches no user or several is a non-terminating
+# error, and nothing is returned.
+function Select-User($Users, [string]$Identity, [string]$Kind)
+{
+    $found = @($Users | Where-Object { (Get-UserIdentities $_) -contains $Identity })
+    if ($found.Count -eq 1) { return $found }
+    Write-Error "The $Kind '$Identity' matches $($found.Count) entries on '$(Get-HostName)'."
+}
+
 function Find-Mailbox($State, [string]$Identity)
 {
     Find-Record (Get-MailboxRecords $State) $Identity 'mailbox' ${function:Get-UserIdentities}
@@ -114,14 +135,14 @@ function Find-Mailbox($State, [string]$Identity)
 
 function ConvertTo-GroupObject($Group)
 {
-    $hostName = Get-HostName
+    $hostName = Get-RecordServer $Group
     New-ResultObject $Group $script:StoreProperties @{ Identity = "$hostName\$($Group.Name)"; Server = $hostName;
         ServerName = $hostName; OriginatingServer = $hostName; IsValid = $true }
 }
 
 function ConvertTo-DatabaseObject($Database, [bool]$Status)
 {
-    $hostName = Get-HostName
+    $hostName = Get-RecordServer $Database
     $identity = (Get-DatabaseIdentities $Database)[-1]
     $mounted = $null
     if ($Status) { $mounted = [bool]$Database.Mounted }
@@ -147,8 +168,7 @@ function Get-Databases($State, [string]$Kind)
 function Get-DatabaseOutput([string]$Kind, [string]$Identity, $StorageGroup, [string]$Server, [bool]$Status)
 {
     $state = Read-State
-    $databases = @(Get-Databases $state $Kind)
-    if ($Server) { Assert-Server $Server }
+    $databases = Select-OnServer (Get-Databases $state $Kind) $Server
     if ($StorageGroup)
     {
         $group = Find-Record $state.StorageGroups ([string]$StorageGroup.Identity) 'storage group' ${function:Get-GroupIdentities}
@@ -214,8 +234,8 @@ function Get-ExchangeServer
 function Get-StorageGroup
 {
     [CmdletBinding()]
-    param([Parameter(Position = 0)] [string] $Identity)
-    $groups = @((Read-State).StorageGroups)
+    param([Parameter(Position = 0)] [string] $Identity, [string] $Server)
+    $groups = Select-OnServer (Read-State).StorageGroups $Server
     if ($Identity) { $groups = @(Find-Record $groups $Identity 'storage group' ${function:Get-GroupIdentities}) }
     foreach ($group in $groups) { ConvertTo-GroupObject $group }
 }
@@ -244,8 +264,9 @@ function Get-MailboxDatabase
     param(
         [Parameter(Position = 0)] [string] $Identity,
         [Parameter(ValueFromPipeline = $true)] $StorageGroup,
+        [string] $Server,
         [switch] $Status)
-    process { Get-DatabaseOutput 'mailbox database' $Identity $StorageGroup '' $Status }
+    process { Get-DatabaseOutput 'mailbox database' $Identity $StorageGroup $Server $Status }
 }
 
 function Get-PublicFolderDatabase
@@ -333,7 +354,7 @@ function Get-User
     [CmdletBinding()]
     param([Parameter(Position = 0)] [string] $Identity)
     $users = @((Read-State).Users)
-    if ($Identity) { $users = @(Find-Record $users $Identity 'user' ${function:Get-UserIdentities}) }
+    if ($Identity) { $users = @(Select-User $users $Identity 'user') }
     foreach ($user in $users) { ConvertTo-UserObject $user $false }
 }
 
@@ -342,7 +363,7 @@ function Get-Mailbox
     [CmdletBinding()]
     param([Parameter(Position = 0)] [string] $Identity)
     $mailboxes = Get-MailboxRecords (Read-State)
-    if ($Identity) { $mailboxes = @(Find-Record $mailboxes $Identity 'mailbox' ${function:Get-UserIdentities}) }
+    if ($Identity) { $mailboxes = @(Select-User $mailboxes $Identity 'mailbox') }
     foreach ($mailbox in $mailboxes) { ConvertTo-UserObject $mailbox $true }
 }
 
