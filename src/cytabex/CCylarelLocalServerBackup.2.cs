@@ -19,9 +19,9 @@ namespace CytaBex
     {
         /// <summary>
         /// Builds an XML string with a Server element, taking its name from the host name and its
-        /// version from the registry, and one Database element per mailbox database with its status
-        /// attributes. On any exception the method returns "error " followed by the message instead
-        /// of XML.
+        /// version from the registry, and one Database element per mailbox database of this server
+        /// with its status attributes. On any exception the method returns "error " followed by the
+        /// message instead of XML.
         /// </summary>
         public string GetServerDetailData()
         {
@@ -35,6 +35,7 @@ namespace CytaBex
             // already present or missing. When it is missing, the Get cmdlet call fails instead.
             string sCommand = "Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue\nGet-MailboxDataBase";
             String serverName = System.Net.Dns.GetHostName();
+            sCommand += " -Server \"" + EscapePowerShellValue(serverName) + "\"";
             string serverVersion = GetSeverVersionFromRegistry();
             //--------to get list of the available databases on local server
             try
@@ -44,7 +45,7 @@ namespace CytaBex
                 // XML malformed.
                 szServerPath = "<Server Name=\"" + serverName + "\" admindisplayversion=\"" + serverVersion + "\">";
                 scmd += szServerPath;
-                Runspace runspaceGetDb = RunspaceFactory.CreateRunspace();
+                using Runspace runspaceGetDb = RunspaceFactory.CreateRunspace();
                 runspaceGetDb.Open();
                 Pipeline pipelineGetDb = runspaceGetDb.CreatePipeline();
                 pipelineGetDb.Commands.AddScript(sCommand);
@@ -61,7 +62,7 @@ namespace CytaBex
                         databaseXML += databaseName;
                         databaseXML += "\"";
                         scmd += databaseXML;
-                        Runspace runspaceGetDbInf = RunspaceFactory.CreateRunspace();
+                        using Runspace runspaceGetDbInf = RunspaceFactory.CreateRunspace();
                         runspaceGetDbInf.Open();
                         // A fresh runspace is opened for each database, which makes the cost grow
                         // with the number of databases. The name is escaped because it sits inside
@@ -422,8 +423,9 @@ namespace CytaBex
         }
 
         /// <summary>
-        /// Returns false only when the runspace or the pipeline throws. Cmdlet output is collected
-        /// but not examined, so a non-terminating error still returns true.
+        /// Returns false when the runspace or the pipeline throws, when the cmdlet writes an error,
+        /// or when the server is not an Exchange 2013 one. Cmdlet output is collected but not
+        /// examined.
         /// </summary>
         public bool MountDatabase(string strDatabaseIdentity)
         {
@@ -431,7 +433,7 @@ namespace CytaBex
             string sMountCommand = "";
 
             // When the version is not 15, the script stays empty, only Out-String runs, and the
-            // method reports success.
+            // method reports failure.
             if (isExchangeServer2013())
             {
                 sMountCommand = "Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue" + "\n" +
@@ -439,12 +441,16 @@ namespace CytaBex
             }
             try
             {
-                Runspace runspaceMountDb = RunspaceFactory.CreateRunspace();
+                using Runspace runspaceMountDb = RunspaceFactory.CreateRunspace();
                 runspaceMountDb.Open();
                 Pipeline pipelineMountDb = runspaceMountDb.CreatePipeline();
                 pipelineMountDb.Commands.AddScript(sMountCommand);
                 pipelineMountDb.Commands.Add("Out-String");
                 Collection<PSObject> databaseCollection = pipelineMountDb.Invoke();
+                if (sMountCommand == "" || pipelineMountDb.Error.Count > 0)
+                {
+                    isSucess = false;
+                }
                 runspaceMountDb.Close();
                 StringBuilder stringBuilderMountDb = new StringBuilder();
                 foreach (PSObject psObject in databaseCollection)
@@ -460,7 +466,8 @@ namespace CytaBex
         }
         /// <summary>
         /// Dismount-Database is run with -Confirm:$false so that no confirmation prompt blocks the
-        /// hosted runspace, which has no interactive user.
+        /// hosted runspace, which has no interactive user. The result is false in the same cases as
+        /// for MountDatabase.
         /// </summary>
         public bool DisMountDatabase(string strDatabaseIdentity)
         {
@@ -475,12 +482,16 @@ namespace CytaBex
             }
             try
             {
-                Runspace runspaceMountDb = RunspaceFactory.CreateRunspace();
+                using Runspace runspaceMountDb = RunspaceFactory.CreateRunspace();
                 runspaceMountDb.Open();
                 Pipeline pipelineMountDb = runspaceMountDb.CreatePipeline();
                 pipelineMountDb.Commands.AddScript(sMountCommand);
                 pipelineMountDb.Commands.Add("Out-String");
                 Collection<PSObject> databaseCollection = pipelineMountDb.Invoke();
+                if (sMountCommand == "" || pipelineMountDb.Error.Count > 0)
+                {
+                    isSucess = false;
+                }
                 runspaceMountDb.Close();
                 StringBuilder stringBuilderMountDb = new StringBuilder();
                 foreach (PSObject psObject in databaseCollection)
@@ -517,10 +528,10 @@ namespace CytaBex
                         if (keyname.Contains("."))
                         {
                             string sVersion = keyname;
-                            // Substring(1, 1) yields a single character, which can never equal
-                            // "15", so this branch never sets the flag. A key name shorter than
-                            // two characters would throw here and be caught below.
-                            sVersion = keyname.Substring(1, 1);
+                            // The two characters after the first, so "v15.0" gives "15". A key
+                            // name shorter than three characters would throw here and be caught
+                            // below.
+                            sVersion = keyname.Substring(1, 2);
                             if (sVersion == "15")
                             {
                                 bVersion = true;
@@ -528,6 +539,7 @@ namespace CytaBex
                         }
                     }
                     key.Close();
+                    test.Close();
                 }
                 key = Registry.LocalMachine;
                 test = key.OpenSubKey(@"SOFTWARE\Microsoft\exchangeserver");
@@ -545,6 +557,7 @@ namespace CytaBex
                         }
                     }
                     key.Close();
+                    test.Close();
                 }
 
             }
@@ -615,7 +628,7 @@ namespace CytaBex
             string szErrorMessage;
             try
             {
-                Runspace runspaceGetDb = RunspaceFactory.CreateRunspace();
+                using Runspace runspaceGetDb = RunspaceFactory.CreateRunspace();
                 runspaceGetDb.Open();
                 if (isExchangeServer2013())
                 {
@@ -645,15 +658,16 @@ namespace CytaBex
         }
         /// <summary>
         /// Writes an XML-like file listing every user with all of their properties, excluding Name
-        /// and ProtocolSettings. The output is one Server element holding User elements. Any
-        /// failure is swallowed, so a partial file can be left behind and the caller is not told.
+        /// and ProtocolSettings. The output is one Server element holding User elements. On any
+        /// failure the file is closed with what was written so far, and the exception is passed on
+        /// to the caller.
         /// </summary>
         public void GetUserAccountInformation(string strUserInfoXMLPath)
         {
             try
             {
                 //---stream writer to fill the file
-                StreamWriter userStreamWriter = new StreamWriter(strUserInfoXMLPath, false);
+                using StreamWriter userStreamWriter = new StreamWriter(strUserInfoXMLPath, false);
                 string strData = "";
                 bool bVersion = isExchangeServer2013();
                 string sCommand = "";
@@ -666,7 +680,7 @@ namespace CytaBex
                 }
                 
                 string sCurrentServerName = System.Net.Dns.GetHostName();
-                Runspace runspaceListUsers = RunspaceFactory.CreateRunspace();
+                using Runspace runspaceListUsers = RunspaceFactory.CreateRunspace();
                 strData = "<Server Name=\"" + sCurrentServerName + "\">";
                 userStreamWriter.WriteLine(strData);
                 runspaceListUsers.Open();
@@ -686,10 +700,12 @@ namespace CytaBex
                     // Substring(0) keeps the whole string.
                     int nIndexLastSlash = userName.LastIndexOf('/');
                     userName = userName.Substring(nIndexLastSlash + 1);
-                    // This opening tag is not written by itself. It is combined with the first
-                    // UserInformation element, so a user whose detail query returns nothing writes
-                    // only the closing </User>.
-                    strData = "<User Name=\"" + userName + "\">";
+                    // This opening tag is written without a line end, so it shares a line with the
+                    // first UserInformation element, and a user whose detail query returns nothing
+                    // still gets it before the closing </User>.
+                    strData = "<User Name=\"" + SecurityElement.Escape(userName) + "\">";
+                    userStreamWriter.Write(strData);
+                    strData = "";
 
 
                     string UserInformation = "";
@@ -705,7 +721,7 @@ namespace CytaBex
                     // changes nothing.
                     UserInformation = UserInformation.Replace("*username*", EscapePowerShellValue(userName));
 
-                    Runspace runspaceGetUserInformation = RunspaceFactory.CreateRunspace();
+                    using Runspace runspaceGetUserInformation = RunspaceFactory.CreateRunspace();
                     runspaceGetUserInformation.Open();
                     Pipeline pipelineGetUserInformation = runspaceGetUserInformation.CreatePipeline();
                     pipelineGetUserInformation.Commands.AddScript(UserInformation);
@@ -758,15 +774,15 @@ namespace CytaBex
                                     }
                                     // The ampersand must be replaced first. Otherwise the & inside
                                     // the &lt; and &gt; written by the next lines would be escaped
-                                    // again as &amp;lt;. Double quotes are not escaped here, so a
-                                    // value containing " ends the attribute early.
+                                    // again as &amp;lt;. Double quotes are escaped too, so a value
+                                    // containing " cannot end the attribute early.
                                     sPropertyValue = sPropertyValue.Replace("&", "&amp;");
                                     sPropertyValue = sPropertyValue.Replace("<", "&lt;");
                                     sPropertyValue = sPropertyValue.Replace(">", "&gt;");
-                                    // &sect; is not one of the predefined XML entities, so a
-                                    // strict XML parser reading this file will reject it unless
-                                    // the consumer defines that entity.
-                                    sPropertyValue = sPropertyValue.Replace("§", "&sect;");
+                                    sPropertyValue = sPropertyValue.Replace("\"", "&quot;");
+                                    // § is written as the character reference &#167;, which any
+                                    // XML parser reads back as §.
+                                    sPropertyValue = sPropertyValue.Replace("§", "&#167;");
                                     string writestring = sPropertyValue + "\"";
                                     // Attributes are written as Name = "value" with spaces around
                                     // the equals sign, which XML allows.
@@ -790,19 +806,20 @@ namespace CytaBex
             catch (Exception errorMessage)
             {
                 var e = errorMessage.Message;
+                throw;
             }
         }
 
         /// <summary>
         /// This mirrors GetUserAccountInformation, but it lists mailboxes through Get-Mailbox and
-        /// writes to a separate file. Failures are swallowed in the same way.
+        /// writes to a separate file. Failures are passed on in the same way.
         /// </summary>
         public void GetMailboxInformation(string strMailboxInfoXMLPath)
         {
             try
             {
                 //---stream writer to fill the file
-                StreamWriter userStreamWriter = new StreamWriter(strMailboxInfoXMLPath, false);
+                using StreamWriter userStreamWriter = new StreamWriter(strMailboxInfoXMLPath, false);
                 string strData = "";
                 bool bVersion = isExchangeServer2013();
                 string sCommand = "";
@@ -815,7 +832,7 @@ namespace CytaBex
                 }
 
                 string sCurrentServerName = System.Net.Dns.GetHostName();
-                Runspace runspaceListUsers = RunspaceFactory.CreateRunspace();
+                using Runspace runspaceListUsers = RunspaceFactory.CreateRunspace();
                 strData = "<Server Name=\"" + sCurrentServerName + "\">";
                 userStreamWriter.WriteLine(strData);
                 runspaceListUsers.Open();
@@ -834,7 +851,9 @@ namespace CytaBex
                     // '/' of the mailbox identity is kept.
                     int nIndexLastSlash = userName.LastIndexOf('/');
                     userName = userName.Substring(nIndexLastSlash + 1);
-                    strData = "<User Name=\"" + userName + "\">";
+                    strData = "<User Name=\"" + SecurityElement.Escape(userName) + "\">";
+                    userStreamWriter.Write(strData);
+                    strData = "";
 
 
                     string UserInformation = "";
@@ -849,7 +868,7 @@ namespace CytaBex
                     // Get-Mailbox.
                     UserInformation = UserInformation.Replace("*username*", EscapePowerShellValue(userName));
 
-                    Runspace runspaceGetUserInformation = RunspaceFactory.CreateRunspace();
+                    using Runspace runspaceGetUserInformation = RunspaceFactory.CreateRunspace();
                     runspaceGetUserInformation.Open();
                     Pipeline pipelineGetUserInformation = runspaceGetUserInformation.CreatePipeline();
                     pipelineGetUserInformation.Commands.AddScript(UserInformation);
@@ -899,7 +918,8 @@ namespace CytaBex
                                     sPropertyValue = sPropertyValue.Replace("&", "&amp;");
                                     sPropertyValue = sPropertyValue.Replace("<", "&lt;");
                                     sPropertyValue = sPropertyValue.Replace(">", "&gt;");
-                                    sPropertyValue = sPropertyValue.Replace("§", "&sect;");
+                                    sPropertyValue = sPropertyValue.Replace("\"", "&quot;");
+                                    sPropertyValue = sPropertyValue.Replace("§", "&#167;");
                                     string writestring = sPropertyValue + "\"";
                                     strData = strData + sProperty + " = \"";
                                     strData = strData + writestring + " ";
@@ -921,6 +941,7 @@ namespace CytaBex
             catch (Exception errorMessage)
             {
                 var e = errorMessage.Message;
+                throw;
             }
         }
 
@@ -945,7 +966,7 @@ namespace CytaBex
                     // failure does not stop the runspace from opening and is never checked.
                     rsc.ImportPSModule(new[] { "Microsoft.Exchange.Management.PowerShell.E2010" });
                 }
-                Runspace rs = RunspaceFactory.CreateRunspace(rsc);
+                using Runspace rs = RunspaceFactory.CreateRunspace(rsc);
                 rs.Open();
                 Pipeline pipe = rs.CreatePipeline();
                 // The password is copied character by character into the SecureString. A null
@@ -959,7 +980,7 @@ namespace CytaBex
                 using (Pipeline createUserPipe = pipe)
                 {
 
-                    XmlTextReader xmlTextReader = new XmlTextReader(strMailboxTagXmlPath);
+                    using XmlTextReader xmlTextReader = new XmlTextReader(strMailboxTagXmlPath);
                     // Clearing the resolver stops external entities and DTDs from being fetched
                     // while the file is read.
                     xmlTextReader.XmlResolver = null;
@@ -1134,7 +1155,6 @@ namespace CytaBex
                 }
                 pipe = null;
                 rs.Close();
-                rs = null;
             }
             catch (Exception e)
             {
@@ -1163,7 +1183,7 @@ namespace CytaBex
                 }
 
                 sCommand = sCommand.Replace("*username*", EscapePowerShellValue(MailboxName));
-                Runspace runspaceGetUserInformation = RunspaceFactory.CreateRunspace();
+                using Runspace runspaceGetUserInformation = RunspaceFactory.CreateRunspace();
                 runspaceGetUserInformation.Open();
                 Pipeline pipelineGetUserInformation = runspaceGetUserInformation.CreatePipeline();
                 pipelineGetUserInformation.Commands.AddScript(sCommand);
@@ -1174,7 +1194,6 @@ namespace CytaBex
                 }
                 pipelineGetUserInformation = null;
                 runspaceGetUserInformation.Close();
-                runspaceGetUserInformation = null;
             }
             catch (Exception e)
             {
@@ -1186,7 +1205,7 @@ namespace CytaBex
 
         /// <summary>
         /// Applies Set-User with the whitelisted attributes read from the XML file. All values are
-        /// passed as strings, and errors are swallowed, so the caller gets no sign of failure.
+        /// passed as strings, and errors are passed on to the caller.
         /// </summary>
         public void SetUserInformation(string strUserTagXmlPath)
         {
@@ -1198,12 +1217,12 @@ namespace CytaBex
                 {
                     rsc.ImportPSModule(new[] { "Microsoft.Exchange.Management.PowerShell.E2010" });
                 }
-                Runspace rs = RunspaceFactory.CreateRunspace(rsc);
+                using Runspace rs = RunspaceFactory.CreateRunspace(rsc);
                 rs.Open();
                 Pipeline pipe = rs.CreatePipeline();
                 using (Pipeline createUserPipe = pipe)
                 {
-                    XmlTextReader xmlTextReader = new XmlTextReader(strUserTagXmlPath);
+                    using XmlTextReader xmlTextReader = new XmlTextReader(strUserTagXmlPath);
                     // External entity and DTD resolution is turned off here as well.
                     xmlTextReader.XmlResolver = null;
 
@@ -1409,11 +1428,11 @@ namespace CytaBex
                 }
                 pipe = null;
                 rs.Close();
-                rs = null;
             }
             catch (Exception e)
             {
                 var test = e.Message;
+                throw;
             }
         }
         /// <summary>
@@ -1451,7 +1470,7 @@ namespace CytaBex
                 // Each *user* marker is replaced with the quoted, escaped name, so a name
                 // containing the marker text cannot add a second marker.
                 mycommand = mycommand.Replace("*user*", UserNameVariables);
-                Runspace runspaceGetDbInf = RunspaceFactory.CreateRunspace();
+                using Runspace runspaceGetDbInf = RunspaceFactory.CreateRunspace();
                 runspaceGetDbInf.Open();
                 Pipeline pipelineGetDbInf = runspaceGetDbInf.CreatePipeline();
                 pipelineGetDbInf.Commands.AddScript(mycommand);
@@ -1498,7 +1517,7 @@ namespace CytaBex
 
             try
             {
-                Runspace runspaceMountDb = RunspaceFactory.CreateRunspace();
+                using Runspace runspaceMountDb = RunspaceFactory.CreateRunspace();
                 runspaceMountDb.Open();
                 Pipeline pipelineMountDb = runspaceMountDb.CreatePipeline();
                 pipelineMountDb.Commands.AddScript(sMountCommand);
@@ -1530,7 +1549,7 @@ namespace CytaBex
             }
             try
             {
-                Runspace runspaceMountDb = RunspaceFactory.CreateRunspace();
+                using Runspace runspaceMountDb = RunspaceFactory.CreateRunspace();
                 runspaceMountDb.Open();
                 Pipeline pipelineMountDb = runspaceMountDb.CreatePipeline();
                 pipelineMountDb.Commands.AddScript(sMountCommand);
@@ -1562,7 +1581,7 @@ namespace CytaBex
 
             try
             {
-                Runspace runspaceMountDb = RunspaceFactory.CreateRunspace();
+                using Runspace runspaceMountDb = RunspaceFactory.CreateRunspace();
                 runspaceMountDb.Open();
                 Pipeline pipelineMountDb = runspaceMountDb.CreatePipeline();
                 pipelineMountDb.Commands.AddScript(sMountCommand);
@@ -1594,7 +1613,7 @@ namespace CytaBex
 
             try
             {
-                Runspace runspaceMountDb = RunspaceFactory.CreateRunspace();
+                using Runspace runspaceMountDb = RunspaceFactory.CreateRunspace();
                 runspaceMountDb.Open();
                 Pipeline pipelineMountDb = runspaceMountDb.CreatePipeline();
                 pipelineMountDb.Commands.AddScript(sMountCommand);

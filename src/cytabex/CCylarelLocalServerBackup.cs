@@ -39,21 +39,22 @@ namespace cytabex
             string script = @"Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue
 Get-MailboxDataBase";
             string strMachineName = Dns.GetHostName();
+            script += " -Server " + QuotePowerShell(strMachineName);
             // The version query opens its own runspace and rechecks the registry before any
             // database is listed.
             string strVersion = GetSeverVersion();
             
             try
             {
-                // The host name comes from DNS, not from Exchange. The Server element therefore
-                // names the machine running this code even when Get-MailboxDataBase returns
-                // databases that report another Server value.
+                // The host name comes from DNS, not from Exchange. Get-MailboxDataBase is limited
+                // to that host with -Server, so the Server element names the machine that holds
+                // every database listed.
                 strNodeType = "<Server Name=\"" + strMachineName + "\" admindisplayversion=\"" + strVersion + "\">";
                 strAttribute = strAttribute + strNodeType;
 
                 // A new runspace is created for each query and closed right after Invoke. No
                 // session state carries over, which is why every script begins with Add-PSSnapin.
-                Runspace runSpace = RunspaceFactory.CreateRunspace();
+                using Runspace runSpace = RunspaceFactory.CreateRunspace();
                 runSpace.Open();
                 Pipeline pipeLine = runSpace.CreatePipeline();
                 pipeLine.Commands.AddScript(script);
@@ -75,7 +76,7 @@ Get-MailboxDataBase";
                         strNodeType += strDatabaseName;
                         strNodeType += "\"";
                         strAttribute = strAttribute + strNodeType;
-                        Runspace runSpace2 = RunspaceFactory.CreateRunspace();
+                        using Runspace runSpace2 = RunspaceFactory.CreateRunspace();
                         runSpace2.Open();
                         // -Status is needed for Mounted and other runtime values. Without it,
                         // those properties come back empty and their attributes are dropped by the
@@ -479,10 +480,10 @@ Get-MailboxDataBase";
                     }
                 }
 
-                // Public folder databases are limited to the local host with -Server. The mailbox
-                // query above has no such filter.
+                // Public folder databases are limited to the local host with -Server, as the
+                // mailbox databases are above.
                 script = "Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue\nGet-PublicFolderDataBase -Server " + QuotePowerShell(strMachineName);
-                Runspace runSpace3 = RunspaceFactory.CreateRunspace();
+                using Runspace runSpace3 = RunspaceFactory.CreateRunspace();
                 runSpace3.Open();
                 Pipeline pipeLine3 = runSpace3.CreatePipeline();
                 pipeLine3.Commands.AddScript(script);
@@ -498,7 +499,7 @@ Get-MailboxDataBase";
                         strNodeType += strDatabaseName;
                         strNodeType += "\"";
                         strAttribute = strAttribute + strNodeType;
-                        Runspace runSpace4 = RunspaceFactory.CreateRunspace();
+                        using Runspace runSpace4 = RunspaceFactory.CreateRunspace();
                         runSpace4.Open();
                         // Same property list as the mailbox query. The public folder cmdlet
                         // returns these objects, so the same block of attribute writers serves
@@ -934,6 +935,7 @@ Get-StorageGroup";
             if (ExchangeServer2010)
             {   script = script.Replace("Add-PSSnapin Microsoft.Exchange.Management.Powershell.Admin -erroraction silentlyContinue", "Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue"); }
             string strMachineName = Dns.GetHostName();
+            script += " -Server " + QuotePowerShell(strMachineName);
             string strVersion = GetSeverVersion();
           
             try
@@ -941,15 +943,15 @@ Get-StorageGroup";
                 strNodeType = "<Server Name=\"" + strMachineName + "\" admindisplayversion=\"" + strVersion + "\">";
                 strAttribute = strAttribute + strNodeType;
 
-                Runspace runSpace = RunspaceFactory.CreateRunspace();
+                using Runspace runSpace = RunspaceFactory.CreateRunspace();
                 runSpace.Open();
                 Pipeline pipeLine = runSpace.CreatePipeline();
                 pipeLine.Commands.AddScript(script);
                 Collection<PSObject> PSOutput = pipeLine.Invoke();
                 runSpace.Close();
                 StringBuilder stringBuilder = new StringBuilder();
-                // Every storage group returned by Get-StorageGroup is listed, with no server
-                // filter. The identities built below still prefix the local host name.
+                // Get-StorageGroup is limited to the local host with -Server, so the identities
+                // built below, which prefix the local host name, name every group listed.
                 foreach (PSObject obj in PSOutput)
                 {
                     if (obj.Properties["Name"].Value != null)
@@ -960,7 +962,7 @@ Get-StorageGroup";
                         strNodeType += "\"";
                         strAttribute = strAttribute + strNodeType;
 
-                        Runspace runSpace2 = RunspaceFactory.CreateRunspace();
+                        using Runspace runSpace2 = RunspaceFactory.CreateRunspace();
                         runSpace2.Open();
                         // Storage group identities are server-qualified. For host MAIL01 and group
                         // First Storage Group, the identity is 'MAIL01\First Storage Group'. The
@@ -1337,7 +1339,7 @@ Get-StorageGroup";
                         // The storage group tag must be closed here, before the child Database
                         // elements are appended. Attributes cannot follow children in XML.
                         strAttribute = strAttribute + " >";
-                        Runspace runSpace3 = RunspaceFactory.CreateRunspace();
+                        using Runspace runSpace3 = RunspaceFactory.CreateRunspace();
                         runSpace3.Open();
                         script = "Add-PSSnapin Microsoft.Exchange.Management.Powershell.Admin -erroraction silentlyContinue\nGet-StorageGroup -Identity " + QuotePowerShell(strMachineName + @"\" + strStorageGroupName);
                 
@@ -1367,7 +1369,7 @@ Get-StorageGroup";
                                 strNodeType = "<Database Name=\"" + strDBName + "\" DatabaseType=\"Private\"";
                                 strAttribute = strAttribute + strNodeType;
 
-                                Runspace runSpace4 = RunspaceFactory.CreateRunspace();
+                                using Runspace runSpace4 = RunspaceFactory.CreateRunspace();
                                 runSpace4.Open();
 
                                 // Database identities have three parts: server\group\database. For
@@ -1417,7 +1419,7 @@ Get-StorageGroup";
                             }
                         }
                         //code added to retrieve the public folder databases.
-                        Runspace runSpace5 = RunspaceFactory.CreateRunspace();
+                        using Runspace runSpace5 = RunspaceFactory.CreateRunspace();
                         runSpace5.Open();
                         // This is a separate query for public folder databases in the same group.
                         // They are appended after the mailbox databases of that group, so within a
@@ -1441,7 +1443,7 @@ Get-StorageGroup";
                                 strNodeType = "<Database Name=\"" + strDBName + "\" DatabaseType=\"Public\"";
                                 strAttribute = strAttribute + strNodeType;
 
-                                Runspace runSpace6 = RunspaceFactory.CreateRunspace();
+                                using Runspace runSpace6 = RunspaceFactory.CreateRunspace();
                                 runSpace6.Open();
 
                                 script = "Add-PSSnapin Microsoft.Exchange.Management.Powershell.Admin -erroraction silentlyContinue\nGet-PublicFolderDataBase -Identity " + QuotePowerShell(strMachineName + @"\" + strStorageGroupName + @"\" + strDBName) + " -Status | Select Mounted,Guid,EdbFilePath";
@@ -1521,17 +1523,18 @@ Get-StorageGroup";
             {   script = script.Replace("Add-PSSnapin Microsoft.Exchange.Management.Powershell.Admin -erroraction silentlyContinue", "Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue"); }
             try
             {
-                Runspace runSpace = RunspaceFactory.CreateRunspace();
+                using Runspace runSpace = RunspaceFactory.CreateRunspace();
                 runSpace.Open();
                 Pipeline pipeLine = runSpace.CreatePipeline();
                 pipeLine.Commands.AddScript(script);
                 // Out-String collapses the cmdlet output into text. That text is collected below
-                // but not returned, so the result of this method depends only on whether Invoke
-                // throws.
+                // but not returned, so the result of this method depends only on the errors.
                 pipeLine.Commands.Add("Out-String");
-                // Only a terminating error makes Invoke throw and produce false. An error the
-                // cmdlet writes to the error stream without stopping still leaves bStatus true.
+                // A terminating error makes Invoke throw and produce false. An error the cmdlet
+                // writes to the error stream without stopping gives false as well.
                 Collection<PSObject> PSOutput = pipeLine.Invoke();
+                if (pipeLine.Error.Count > 0)
+                    bStatus = false;
                 runSpace.Close();
                 StringBuilder stringBuilder = new StringBuilder();
                 foreach (PSObject obj in PSOutput)
@@ -1562,14 +1565,16 @@ Get-StorageGroup";
             {  script = script.Replace("Add-PSSnapin Microsoft.Exchange.Management.Powershell.Admin -erroraction silentlyContinue", "Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue"); }
             try
             {
-                Runspace runSpace = RunspaceFactory.CreateRunspace();
+                using Runspace runSpace = RunspaceFactory.CreateRunspace();
                 runSpace.Open();
                 Pipeline pipeLine = runSpace.CreatePipeline();
                 pipeLine.Commands.AddScript(script);
-                // As in MountDatabase, only a thrown exception turns the result into false. The
-                // collected text is not inspected.
+                // As in MountDatabase, a thrown exception or a written error turns the result into
+                // false. The collected text is not inspected.
                 pipeLine.Commands.Add("Out-String");
                 Collection<PSObject> PSOutput = pipeLine.Invoke();
+                if (pipeLine.Error.Count > 0)
+                    bStatus = false;
                 runSpace.Close();
                 StringBuilder stringBuilder = new StringBuilder();
                 foreach (PSObject obj in PSOutput)
@@ -1610,7 +1615,7 @@ Get-StorageGroup";
                         if (subkey.Contains("."))
                         {
                             string SubkeyNumeric = subkey;
-                            SubkeyNumeric = subkey.Substring(1, 1);
+                            SubkeyNumeric = subkey.Substring(1, 2);
                             if (SubkeyNumeric == "14")
                             {
                                 ExchangeServer2010 = true;
@@ -1620,6 +1625,7 @@ Get-StorageGroup";
                         }
                     }
                     rk.Close();
+                    ((RegistryKey)ExchangeKey).Close();
                 }
                 // The check is repeated under the "exchangeserver" key. Either key alone can set
                 // the flag, and nothing below ever clears it back to false once set.
@@ -1640,6 +1646,7 @@ Get-StorageGroup";
                         }
                     }
                     rk.Close();
+                    ((RegistryKey)ExchangeKey).Close();
                 }
             }
             catch (Exception error)
@@ -1665,11 +1672,11 @@ Get-StorageGroup";
             ExchangeServer2010 = isExchangeServer2010();            
             try
             {                
-                Runspace runSpace = RunspaceFactory.CreateRunspace();
+                using Runspace runSpace = RunspaceFactory.CreateRunspace();
                 runSpace.Open();
-                // Get-ExchangeServer has no filter, so when it returns several servers each one
-                // overwrites strVersion. The last object returned determines the result.
-                script = "Add-PSSnapin Microsoft.Exchange.Management.Powershell.Admin -erroraction silentlyContinue\nGet-ExchangeServer -Status | Select admindisplayversion";
+                // Get-ExchangeServer is asked for the local host only, so the version is that of the
+                // server the Server element names.
+                script = "Add-PSSnapin Microsoft.Exchange.Management.Powershell.Admin -erroraction silentlyContinue\nGet-ExchangeServer -Identity " + QuotePowerShell(Dns.GetHostName()) + " -Status | Select admindisplayversion";
                 if (ExchangeServer2010)
                 { script = script.Replace("Add-PSSnapin Microsoft.Exchange.Management.Powershell.Admin -erroraction silentlyContinue", "Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue"); }
                 Pipeline pipeLine = runSpace.CreatePipeline();                
@@ -1705,8 +1712,9 @@ Get-StorageGroup";
             try
             {
                 // The target file is created or overwritten (append is false) before any query
-                // runs. If a later query fails, the file holds only the lines written so far.
-                StreamWriter sw = new StreamWriter(strUserInfoXMLPath, false);
+                // runs. If a later query fails, the file holds only the lines written so far, the
+                // writer is closed on the way out, and the exception is passed on to the caller.
+                using StreamWriter sw = new StreamWriter(strUserInfoXMLPath, false);
                 string strRes = "";
                 string strVal = "";
                 bool ExchangeServer2010 = isExchangeServer2010();                
@@ -1724,7 +1732,7 @@ get-user" + "\n";
 get-user" + "\n";
                 }
               string strMachineName = Dns.GetHostName();
-                    Runspace runSpace = RunspaceFactory.CreateRunspace();
+                    using Runspace runSpace = RunspaceFactory.CreateRunspace();
                     // The Server element is written before the runspace opens, so even a failed
                     // get-user leaves at least this opening line in the file.
                     strRes = "<Server Name=\"" + strMachineName + "\">";
@@ -1746,10 +1754,12 @@ get-user" + "\n";
                         strIdentity = obj.ToString();
                         int iPos = strIdentity.LastIndexOf('/');
                         strIdentity = strIdentity.Substring(iPos + 1);
-                        // The User opening tag is not written on its own. The UserInformation text
-                        // is appended to it, so the first line written for a user holds both
-                        // elements.
-                        strRes = "<User Name=\"" + strIdentity + "\">";
+                        // The User opening tag is written without a line end, so the first line
+                        // written for a user holds both elements. A user whose query below returns
+                        // nothing still gets its opening tag before the closing one.
+                        strRes = "<User Name=\"" + SecurityElement.Escape(strIdentity) + "\">";
+                        sw.Write(strRes);
+                        strRes = "";
                         string script1 = "";
                         if (!ExchangeServer2010)
                         {
@@ -1764,7 +1774,7 @@ Get-user *username*";
                         // The placeholder *username* is replaced by the quoted name. The asterisks
                         // are part of the marker, not wildcards, and they never reach PowerShell.
                         script1 = script1.Replace("*username*", QuotePowerShell(strIdentity));
-                        Runspace runSpace1 = RunspaceFactory.CreateRunspace();
+                        using Runspace runSpace1 = RunspaceFactory.CreateRunspace();
                         runSpace1.Open();
                         Pipeline pipeLine1 = runSpace1.CreatePipeline();
                         pipeLine1.Commands.AddScript(script1);
@@ -1819,11 +1829,13 @@ Get-user *username*";
                                                 }
                                                 // & must be replaced first. If it were replaced
                                                 // later, the & in the &lt; and &gt; just produced
-                                                // would be escaped again into &amp;lt;.
+                                                // would be escaped again into &amp;lt;. The quote
+                                                // is escaped so that it cannot end the attribute.
                                                 strValue = strValue.Replace("&", "&amp;");
                                                 strValue = strValue.Replace("<", "&lt;");
                                                 strValue = strValue.Replace(">", "&gt;");
-                                                strValue = strValue.Replace("§", "&sect;");
+                                                strValue = strValue.Replace("\"", "&quot;");
+                                                strValue = strValue.Replace("§", "&#167;");
                                                 strVal = strValue + "\"";
                                                 strRes = strRes + strName + " = \"";
                                                 strRes = strRes + strVal + " ";
@@ -1851,6 +1863,7 @@ Get-user *username*";
             {
                 string str1 = e.Message;
                 str1 = str1;
+                throw;
             }
         }
 
@@ -1864,7 +1877,7 @@ Get-user *username*";
             {
                 // Same format and rules as GetUserAccountInformation, but built from get-Mailbox
                 // objects. Only users that have a mailbox appear. The file is overwritten.
-                StreamWriter sw = new StreamWriter(strMailboxInfoXMLPath, false);
+                using StreamWriter sw = new StreamWriter(strMailboxInfoXMLPath, false);
                 string strRes = "";
                 string strVal = "";
                 bool ExchangeServer2010 = isExchangeServer2010(); 
@@ -1880,7 +1893,7 @@ get-Mailbox" + "\n";
 get-Mailbox" + "\n";
                 }
                 string strMachineName = Dns.GetHostName();
-               Runspace runSpace = RunspaceFactory.CreateRunspace();
+               using Runspace runSpace = RunspaceFactory.CreateRunspace();
                     strRes = "<Server Name=\"" + strMachineName + "\">";
                     sw.WriteLine(strRes);
                     runSpace.Open();
@@ -1898,7 +1911,9 @@ get-Mailbox" + "\n";
                         strIdentity = obj.ToString();
                         int iPos = strIdentity.LastIndexOf('/');
                         strIdentity = strIdentity.Substring(iPos + 1);
-                        strRes = "<User Name=\"" + strIdentity + "\">";
+                        strRes = "<User Name=\"" + SecurityElement.Escape(strIdentity) + "\">";
+                        sw.Write(strRes);
+                        strRes = "";
                         string script1 = "";
 
                         if (!ExchangeServer2010)
@@ -1912,7 +1927,7 @@ Get-Mailbox *username*";
 Get-Mailbox *username*";
                         }
                         script1 = script1.Replace("*username*", QuotePowerShell(strIdentity));
-                        Runspace runSpace1 = RunspaceFactory.CreateRunspace();
+                        using Runspace runSpace1 = RunspaceFactory.CreateRunspace();
                         runSpace1.Open();
                         Pipeline pipeLine1 = runSpace1.CreatePipeline();
                         pipeLine1.Commands.AddScript(script1);
@@ -1958,12 +1973,13 @@ Get-Mailbox *username*";
                                             {
                                                 strValue = info.Value.ToString();
                                             }
-                                            // & is escaped before < and > so that the entities
-                                            // produced are not escaped a second time.
+                                            // & is escaped before the other characters so that the
+                                            // entities produced are not escaped a second time.
                                             strValue = strValue.Replace("&", "&amp;");
                                             strValue = strValue.Replace("<", "&lt;");
                                             strValue = strValue.Replace(">", "&gt;");
-                                            strValue = strValue.Replace("§", "&sect;");
+                                            strValue = strValue.Replace("\"", "&quot;");
+                                            strValue = strValue.Replace("§", "&#167;");
                                             strVal = strValue + "\"";
                                             strRes = strRes + strName + " = \"";
                                             strRes = strRes + strVal + " ";
@@ -1988,6 +2004,7 @@ Get-Mailbox *username*";
             {
                 string str1 = e.Message;
                 str1 = str1;
+                throw;
             }
         }
 
@@ -2020,7 +2037,7 @@ Get-Mailbox *username*";
                 {
                     runspaceConfiguration.ImportPSModule(new[] { "Microsoft.Exchange.Management.PowerShell.E2010" });
                 }
-                Runspace rs = RunspaceFactory.CreateRunspace(runspaceConfiguration);
+                using Runspace rs = RunspaceFactory.CreateRunspace(runspaceConfiguration);
                 rs.Open();
 
                 Pipeline pipeline = rs.CreatePipeline();                
@@ -2035,7 +2052,7 @@ Get-Mailbox *username*";
                 }
                 using (Pipeline cmd = pipeline)
                 {
-                    XmlTextReader reader = new XmlTextReader(strMailboxTagXmlPath);
+                    using XmlTextReader reader = new XmlTextReader(strMailboxTagXmlPath);
                     // Setting the resolver to null stops the reader from fetching external DTDs or
                     // entities named in the file.
                     reader.XmlResolver = null;
@@ -2216,12 +2233,11 @@ Get-Mailbox *username*";
                     command.Parameters.Add("password", pass);
                     pipeline.Commands.Add(command);
                     // A binding or cmdlet failure throws here and is returned as the message. The
-                    // runspace is then not closed on that path.
+                    // runspace is still closed on that path, when rs is disposed.
                     pipeline.Invoke();                  
                 }
                 pipeline = null;
                 rs.Close();
-                rs = null;
             }
             catch (Exception e)
             {
@@ -2258,7 +2274,7 @@ Get-Mailbox *username*";
                 // The name is quoted as one literal, so names with spaces or apostrophes are
                 // looked up as written.
                 script1 = script1.Replace("*username*", QuotePowerShell(MailboxName));
-                Runspace runSpace1 = RunspaceFactory.CreateRunspace();
+                using Runspace runSpace1 = RunspaceFactory.CreateRunspace();
                 runSpace1.Open();
                 Pipeline pipeLine1 = runSpace1.CreatePipeline();
                 pipeLine1.Commands.AddScript(script1);
@@ -2269,7 +2285,6 @@ Get-Mailbox *username*";
                     result = true;
                 pipeLine1 = null;
                 runSpace1.Close();
-                runSpace1 = null;
 
             }
             catch (Exception error)
@@ -2301,7 +2316,7 @@ Get-Mailbox *username*";
                 {
                     runspaceConfiguration.ImportPSModule(new[] { "Microsoft.Exchange.Management.PowerShell.E2010" });
                 }
-                Runspace rs = RunspaceFactory.CreateRunspace(runspaceConfiguration);
+                using Runspace rs = RunspaceFactory.CreateRunspace(runspaceConfiguration);
                 rs.Open();
 
                 Pipeline pipeline = rs.CreatePipeline();
@@ -2309,7 +2324,7 @@ Get-Mailbox *username*";
                 // the file describes one user.
                 using (Pipeline cmd = pipeline)
                 {
-                    XmlTextReader reader = new XmlTextReader(strUserTagXmlPath);
+                    using XmlTextReader reader = new XmlTextReader(strUserTagXmlPath);
                     reader.XmlResolver = null;
                     Command command = new Command("Set-User");                   
                     string strAttrName = null;
@@ -2430,17 +2445,17 @@ Get-Mailbox *username*";
                         }
                     }
                     pipeline.Commands.Add(command);
-                    // Failures here are caught below and discarded, so the caller cannot tell
-                    // whether the account was updated.
+                    // A failure here, or in reading the file, is passed on to the caller by the
+                    // catch below.
                     pipeline.Invoke();                    
                 }
                 pipeline = null;
                 rs.Close();
-                rs = null;
             }
             catch (Exception e)
             {
                 string str1 = e.Message;
+                throw;
             }
         }
 
@@ -2478,7 +2493,7 @@ Add-MailboxPermission *user* -user “Administrator” -AccessRights FullAccess
                 strScript = "";
                 strScript = script;
                 strScript = strScript.Replace("*user*", strUserEmailAddress);
-                Runspace runSpace2 = RunspaceFactory.CreateRunspace();
+                using Runspace runSpace2 = RunspaceFactory.CreateRunspace();
                 runSpace2.Open();
                 Pipeline pipeLine2 = runSpace2.CreatePipeline();
                 pipeLine2.Commands.AddScript(strScript);
@@ -2535,7 +2550,7 @@ Add-MailboxPermission *user* -user “Administrator” -AccessRights FullAccess
             {  script = script.Replace("Add-PSSnapin Microsoft.Exchange.Management.Powershell.Admin -erroraction silentlyContinue", "Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue"); }
             try
             {
-                Runspace runSpace = RunspaceFactory.CreateRunspace();
+                using Runspace runSpace = RunspaceFactory.CreateRunspace();
                 runSpace.Open();
                 Pipeline pipeLine = runSpace.CreatePipeline();
                 pipeLine.Commands.AddScript(script);
@@ -2572,7 +2587,7 @@ Add-MailboxPermission *user* -user “Administrator” -AccessRights FullAccess
             string script = "Add-PSSnapin Microsoft.Exchange.Management.Powershell.Admin -erroraction silentlyContinue\n New-StorageGroup -Name " + QuotePowerShell(strStorageGroupName) + " -Server " + QuotePowerShell(strMachineName) + " -LogFolderPath: " + QuotePowerShell(strLogFolderPath);          
             try
             {
-                Runspace runSpace2 = RunspaceFactory.CreateRunspace();
+                using Runspace runSpace2 = RunspaceFactory.CreateRunspace();
                 runSpace2.Open();
                 Pipeline pipeLine2 = runSpace2.CreatePipeline();
                 pipeLine2.Commands.AddScript(script);
@@ -2587,6 +2602,7 @@ Add-MailboxPermission *user* -user “Administrator” -AccessRights FullAccess
             catch (Exception e)
             {
                 string strError = "error " + e.Message;
+                throw;
             }
         }
 
@@ -2602,7 +2618,7 @@ Add-MailboxPermission *user* -user “Administrator” -AccessRights FullAccess
             string script = "Add-PSSnapin Microsoft.Exchange.Management.Powershell.Admin -erroraction silentlyContinue\n New-MailboxDatabase -Name " + QuotePowerShell(strMailBoxDatabase) + " -StorageGroup " + QuotePowerShell(strStorageGroupName);
             try
             {
-                Runspace runSpace2 = RunspaceFactory.CreateRunspace();
+                using Runspace runSpace2 = RunspaceFactory.CreateRunspace();
                 runSpace2.Open();
                 Pipeline pipeLine2 = runSpace2.CreatePipeline();
                 pipeLine2.Commands.AddScript(script);
@@ -2617,6 +2633,7 @@ Add-MailboxPermission *user* -user “Administrator” -AccessRights FullAccess
             catch (Exception e)
             {
                 string strError = "error " + e.Message;
+                throw;
             }
         }
 
@@ -2636,7 +2653,7 @@ Add-MailboxPermission *user* -user “Administrator” -AccessRights FullAccess
             string script = "Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue\n New-MailboxDatabase -Server " + QuotePowerShell(strMachineName) + " -Name " + QuotePowerShell(strMailBoxDatabase) + " -EdbFilePath " + QuotePowerShell(strEdbPath) + " -LogFolderPath " + QuotePowerShell(strLogFolderPath);
             try
             {
-                Runspace runSpace2 = RunspaceFactory.CreateRunspace();
+                using Runspace runSpace2 = RunspaceFactory.CreateRunspace();
                 runSpace2.Open();
                 Pipeline pipeLine2 = runSpace2.CreatePipeline();
                 pipeLine2.Commands.AddScript(script);
@@ -2651,6 +2668,7 @@ Add-MailboxPermission *user* -user “Administrator” -AccessRights FullAccess
             catch (Exception e)
             {
                 string strError = "error " + e.Message;
+                throw;
             }
         }
 

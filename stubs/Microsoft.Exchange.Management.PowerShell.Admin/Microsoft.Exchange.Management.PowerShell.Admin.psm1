@@ -225,7 +225,8 @@ function Add-PSSnapin
 function Get-ExchangeServer
 {
     [CmdletBinding()]
-    param([switch] $Status)
+    param([Parameter(Position = 0)] [string] $Identity, [switch] $Status)
+    if ($Identity) { Assert-Server $Identity }
     $state = Read-State
     $hostName = Get-HostName
     New-ResultObject $state.Server @('AdminDisplayVersion', 'Domain') @{ Name = $hostName; Identity = $hostName }

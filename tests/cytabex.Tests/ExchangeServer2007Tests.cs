@@ -23,8 +23,10 @@ namespace cytabex.Tests
         [Fact]
         public void GetServerDetailDataListsStorageGroupsWithTheirDatabases()
         {
-            using (new StubEnvironment())
+            using (StubEnvironment stub = new StubEnvironment())
             {
+                // A storage group of another server is not listed.
+                stub.Add("StorageGroups", "{\"Name\":\"Remote Group\",\"Server\":\"MAIL02\"}");
                 XElement server = XElement.Parse(backup.GetServerDetailData());
 
                 Assert.Equal(host, (string)server.Attribute("Name"));
@@ -57,11 +59,16 @@ namespace cytabex.Tests
             using (StubEnvironment stub = new StubEnvironment())
             {
                 string path = stub.PathOf("users.xml");
+                stub.Add("Users", "{\"Name\":\"Ann \\\"Al\\\" Lee\",\"OrganizationalUnit\":\"contoso.com/Users\",\"Title\":\"Lead § 1\"}");
+                // Two users named alike: the query by name finds neither, and each is written empty.
+                stub.Add("Users", "{\"Name\":\"John Smith\",\"OrganizationalUnit\":\"contoso.com/Sales\"}");
 
                 backup.GetUserAccountInformation(path);
 
                 XElement server = XElement.Parse(File.ReadAllText(path));
-                Assert.Equal(new[] { "Administrator", "Jane Doe", "John Smith" }, server.Elements("User").Select(u => (string)u.Attribute("Name")));
+                Assert.Equal(new[] { "Administrator", "Jane Doe", "John Smith", "Ann \"Al\" Lee", "John Smith" }, server.Elements("User").Select(u => (string)u.Attribute("Name")));
+                Assert.Equal("Lead § 1", (string)server.Elements("User").ElementAt(3).Element("UserInformation").Attribute("Title"));
+                Assert.Throws<DirectoryNotFoundException>(() => backup.GetUserAccountInformation(stub.PathOf("missing/users.xml")));
                 XElement jane = server.Elements("User").Single(u => (string)u.Attribute("Name") == "Jane Doe").Element("UserInformation");
                 Assert.Equal("Sales & Marketing", (string)jane.Attribute("Department"));
                 Assert.Equal("contoso.com/Users/Jane Doe", (string)jane.Attribute("Identity"));
@@ -77,12 +84,16 @@ namespace cytabex.Tests
             using (StubEnvironment stub = new StubEnvironment())
             {
                 string path = stub.PathOf("mailboxes.xml");
+                stub.Add("Users", "{\"Name\":\"Administrator\",\"OrganizationalUnit\":\"contoso.com/Sales\",\"Alias\":\"admin2\"}");
+                stub.Add("Users", "{\"Name\":\"Ann Lee\",\"OrganizationalUnit\":\"contoso.com/Users\",\"Alias\":\"alee\",\"Title\":\"\\\"Acting\\\" § 2\"}");
 
                 backup.GetMailboxInformation(path);
 
                 XElement server = XElement.Parse(File.ReadAllText(path));
-                Assert.Equal(new[] { "Administrator", "Jane Doe" }, server.Elements("User").Select(u => (string)u.Attribute("Name")));
-                XElement jane = server.Elements("User").Last().Element("UserInformation");
+                Assert.Equal(new[] { "Administrator", "Jane Doe", "Administrator", "Ann Lee" }, server.Elements("User").Select(u => (string)u.Attribute("Name")));
+                Assert.Null(server.Elements("User").ElementAt(2).Element("UserInformation"));
+                Assert.Equal("\"Acting\" § 2", (string)server.Elements("User").Last().Element("UserInformation").Attribute("Title"));
+                XElement jane = server.Elements("User").ElementAt(1).Element("UserInformation");
                 Assert.Equal("SMTP:jdoe@contoso.com,smtp:jane.doe@contoso.com", (string)jane.Attribute("EmailAddresses"));
                 Assert.Equal("Mailbox Database", (string)jane.Attribute("Database"));
             }
@@ -139,6 +150,8 @@ namespace cytabex.Tests
 
                 Assert.Equal("Paris", (string)stub.User("John Smith")["City"]);
                 Assert.Equal("Director", (string)stub.User("John Smith")["Title"]);
+                Assert.Contains("'Nobody' was not found",
+                    Assert.ThrowsAny<System.Exception>(() => backup.SetUserInformation(stub.WriteFile("nobody.xml", "<User Identity=\"Nobody\" City=\"Rome\" />"))).Message);
             }
         }
 
@@ -182,6 +195,8 @@ namespace cytabex.Tests
                 Assert.Equal(@"D:\Logs\SG2", (string)group.Attribute("LogFolderPath"));
                 Assert.Equal("Sales", (string)group.Element("Database").Attribute("Name"));
                 Assert.Equal("False", (string)group.Element("Database").Attribute("Mounted"));
+                Assert.Contains("already in use", Assert.ThrowsAny<System.Exception>(() => backup.CreateStorageGroup("Second Storage Group", @"D:\Logs")).Message);
+                Assert.Contains("already in use", Assert.ThrowsAny<System.Exception>(() => backup.CreateMailboxDatabase2007("Sales", "Second Storage Group")).Message);
             }
         }
 
@@ -194,6 +209,7 @@ namespace cytabex.Tests
 
                 Assert.True(backup.MountDatabase("Archive"));
                 Assert.Equal(@"D:\Exchange DB\archive.edb", (string)stub.State()["MailboxDatabases"][1]["EdbFilePath"]);
+                Assert.Contains("already in use", Assert.ThrowsAny<System.Exception>(() => backup.CreateMailboxDatabase2010("Archive", @"D:\a.edb", @"D:\Logs")).Message);
             }
         }
 

@@ -16,9 +16,11 @@ namespace cytabex.Tests
         [Fact]
         public void GetServerDetailDataGivesTheDatabaseOnlyLayout()
         {
-            using (new StubEnvironment(Registry2010))
+            using (StubEnvironment stub = new StubEnvironment(Registry2010))
             {
                 Assert.True(backup.isExchangeServer2010());
+                // A database of another server is not listed.
+                stub.Add("MailboxDatabases", "{\"Name\":\"Remote Database\",\"Server\":\"MAIL02\"}");
 
                 XElement server = XElement.Parse(backup.GetServerDetailData());
 

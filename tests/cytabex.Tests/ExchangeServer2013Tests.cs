@@ -45,8 +45,10 @@ namespace cytabex.Tests
         [Fact]
         public void GetServerDetailDataListsTheMailboxDatabases()
         {
-            using (new StubEnvironment(Registry2013))
+            using (StubEnvironment stub = new StubEnvironment(Registry2013))
             {
+                // A database of another server is not listed.
+                stub.Add("MailboxDatabases", "{\"Name\":\"Remote Database\",\"Server\":\"MAIL02\"}");
                 XElement server = XElement.Parse(backup.GetServerDetailData());
 
                 Assert.Equal(Dns.GetHostName(), (string)server.Attribute("Name"));
@@ -75,11 +77,14 @@ namespace cytabex.Tests
         {
             using (StubEnvironment stub = new StubEnvironment(Registry2013))
             {
+                // Two users named alike: the query by name finds neither, and each is written empty.
+                stub.Add("Users", "{\"Name\":\"Jane Doe\",\"OrganizationalUnit\":\"contoso.com/Sales\"}");
                 backup.GetUserAccountInformation(stub.PathOf("users.xml"));
 
                 XElement server = XElement.Parse(File.ReadAllText(stub.PathOf("users.xml")));
-                Assert.Equal(new[] { "Administrator", "Jane Doe", "John Smith" }, server.Elements("User").Select(u => (string)u.Attribute("Name")));
-                XElement john = server.Elements("User").Last().Element("UserInformation");
+                Assert.Equal(new[] { "Administrator", "Jane Doe", "John Smith", "Jane Doe" }, server.Elements("User").Select(u => (string)u.Attribute("Name")));
+                Assert.Null(server.Elements("User").Last().Element("UserInformation"));
+                XElement john = server.Elements("User").ElementAt(2).Element("UserInformation");
                 Assert.Equal("Engineer", (string)john.Attribute("Title"));
                 Assert.Null(john.Attribute("Name"));
             }
@@ -90,12 +95,14 @@ namespace cytabex.Tests
         {
             using (StubEnvironment stub = new StubEnvironment(Registry2013))
             {
+                stub.Add("Users", "{\"Name\":\"Administrator\",\"OrganizationalUnit\":\"contoso.com/Sales\",\"Alias\":\"admin2\"}");
                 backup.GetMailboxInformation(stub.PathOf("mailboxes.xml"));
 
                 XElement server = XElement.Parse(File.ReadAllText(stub.PathOf("mailboxes.xml")));
-                Assert.Equal(new[] { "Administrator", "Jane Doe" }, server.Elements("User").Select(u => (string)u.Attribute("Name")));
+                Assert.Equal(new[] { "Administrator", "Jane Doe", "Administrator" }, server.Elements("User").Select(u => (string)u.Attribute("Name")));
+                Assert.Null(server.Elements("User").Last().Element("UserInformation"));
                 Assert.Equal("SMTP:jdoe@contoso.com,smtp:jane.doe@contoso.com",
-                    (string)server.Elements("User").Last().Element("UserInformation").Attribute("EmailAddresses"));
+                    (string)server.Elements("User").ElementAt(1).Element("UserInformation").Attribute("EmailAddresses"));
             }
         }
 
@@ -195,7 +202,7 @@ namespace cytabex.Tests
         {
             using (StubEnvironment stub = new StubEnvironment("[HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\ExchangeServer\\v14]\r\n"))
             {
-                Assert.True(backup.DisMountDatabase("Mailbox Database"));
+                Assert.False(backup.DisMountDatabase("Mailbox Database"));
                 Assert.False(backup.IsMailboxExist("Jane Doe"));
                 Assert.False(File.Exists(stub.PathOf("state.json")));
             }

@@ -15,10 +15,10 @@ namespace cytabex.Tests
     public sealed class StubEnvironment : IDisposable
     {
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "cytabex-" + Guid.NewGuid().ToString("N"));
+        private readonly string root = AppContext.BaseDirectory;
 
         public StubEnvironment(string registryExport = null)
         {
-            string root = AppContext.BaseDirectory;
             while (!Directory.Exists(Path.Combine(root, "stubs")))
                 root = Path.GetDirectoryName(root);
             Directory.CreateDirectory(Folder);
@@ -48,6 +48,15 @@ namespace cytabex.Tests
         public JsonNode State()
         {
             return JsonNode.Parse(File.ReadAllText(PathOf("state.json")));
+        }
+
+        /// <summary>Adds a record to one of the organisation's lists, starting from the seed.</summary>
+        public void Add(string list, string record)
+        {
+            string path = File.Exists(PathOf("state.json")) ? PathOf("state.json") : Path.Combine(root, "stubs", "exchange-seed.json");
+            JsonNode state = JsonNode.Parse(File.ReadAllText(path));
+            state[list].AsArray().Add(JsonNode.Parse(record));
+            File.WriteAllText(PathOf("state.json"), state.ToJsonString());
         }
 
         public JsonNode User(string name)
