@@ -1491,7 +1491,8 @@ namespace CytaBex
         }
         /// <summary>
         /// Sets AllowFileRestore on the database so that a restore can overwrite it. The
-        /// bPrivateDatabase flag is not used.
+        /// bPrivateDatabase flag is not used. On a server that is not an Exchange 2013 one, nothing
+        /// runs and the result is false, as it is for each update below.
         /// </summary>
         public bool SetRestoreOverwrittenFlag(string strDatabaseIdentity, bool bPrivateDatabase, Boolean OverwriteDatabase)
         {
@@ -1523,6 +1524,10 @@ namespace CytaBex
                 pipelineMountDb.Commands.AddScript(sMountCommand);
                 pipelineMountDb.Commands.Add("Out-String");
                 Collection<PSObject> databaseCollection = pipelineMountDb.Invoke();
+                if (sMountCommand == "")
+                {
+                    isSucess = false;
+                }
                 runspaceMountDb.Close();
 
                 StringBuilder stringBuilderMountDb = new StringBuilder();
@@ -1555,6 +1560,10 @@ namespace CytaBex
                 pipelineMountDb.Commands.AddScript(sMountCommand);
                 pipelineMountDb.Commands.Add("Out-String");
                 Collection<PSObject> databaseCollection = pipelineMountDb.Invoke();
+                if (sMountCommand == "")
+                {
+                    isSucess = false;
+                }
                 runspaceMountDb.Close();
                 StringBuilder stringBuilderMountDb = new StringBuilder();
                 foreach (PSObject psObject in databaseCollection)
@@ -1587,6 +1596,10 @@ namespace CytaBex
                 pipelineMountDb.Commands.AddScript(sMountCommand);
                 pipelineMountDb.Commands.Add("Out-String");
                 Collection<PSObject> databaseCollection = pipelineMountDb.Invoke();
+                if (sMountCommand == "")
+                {
+                    isSucess = false;
+                }
                 runspaceMountDb.Close();
                 StringBuilder stringBuilderMountDb = new StringBuilder();
                 foreach (PSObject psObject in databaseCollection)
@@ -1619,6 +1632,10 @@ namespace CytaBex
                 pipelineMountDb.Commands.AddScript(sMountCommand);
                 pipelineMountDb.Commands.Add("Out-String");
                 Collection<PSObject> databaseCollection = pipelineMountDb.Invoke();
+                if (sMountCommand == "")
+                {
+                    isSucess = false;
+                }
                 runspaceMountDb.Close();
                 StringBuilder stringBuilderMountDb = new StringBuilder();
                 foreach (PSObject psObject in databaseCollection)
