@@ -52,7 +52,6 @@ namespace CytaBex
                 Collection<PSObject> databaseCollection = pipelineGetDb.Invoke();
                 runspaceGetDb.Close();
 
-                StringBuilder stringBuilderGetDb = new StringBuilder();
                 foreach (PSObject psObject in databaseCollection)
                 {
                     if (psObject.Properties["Name"].Value != null)
@@ -73,7 +72,6 @@ namespace CytaBex
                         Collection<PSObject> dblogimformationCollection = pipelineGetDbInf.Invoke();
                         runspaceGetDbInf.Close();
 
-                        StringBuilder stringBuilderGetDbInf = new StringBuilder();
 
                         // This is reset for each database. The variable is reused as a scratch
                         // buffer for every attribute value, not only for the log folder path.
@@ -472,7 +470,6 @@ namespace CytaBex
         public bool DisMountDatabase(string strDatabaseIdentity)
         {
             bool isSucess = true;
-            string szErrorMessage = "";
             string sMountCommand = "";
 
             if (isExchangeServer2013())
@@ -499,9 +496,8 @@ namespace CytaBex
                     stringBuilderMountDb.AppendLine(psObject.ToString());
                 }
             }
-            catch (Exception errorMessage)
+            catch (Exception)
             {
-                szErrorMessage = errorMessage.Message;
                 isSucess = false;
             }
             return isSucess;
@@ -527,11 +523,10 @@ namespace CytaBex
                     {
                         if (keyname.Contains("."))
                         {
-                            string sVersion = keyname;
                             // The two characters after the first, so "v15.0" gives "15". A key
                             // name shorter than three characters would throw here and be caught
                             // below.
-                            sVersion = keyname.Substring(1, 2);
+                            string sVersion = keyname.Substring(1, 2);
                             if (sVersion == "15")
                             {
                                 bVersion = true;
@@ -561,10 +556,8 @@ namespace CytaBex
                 }
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var error = e.Message;
-                error = error;
             }
             return bVersion;
         }
@@ -610,9 +603,8 @@ namespace CytaBex
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var test = e.Message;
             }
             return sServerVersion;
         }
@@ -625,7 +617,6 @@ namespace CytaBex
         {
             string sCommand = "";
             string sExchangeServerVersion = "";
-            string szErrorMessage;
             try
             {
                 using Runspace runspaceGetDb = RunspaceFactory.CreateRunspace();
@@ -649,9 +640,8 @@ namespace CytaBex
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                szErrorMessage = e.Message;
                 sExchangeServerVersion = "";
             }
             return sExchangeServerVersion;
@@ -688,13 +678,10 @@ namespace CytaBex
                 pipelineListUsers.Commands.AddScript(sCommand);
                 Collection<PSObject> usersCollection = pipelineListUsers.Invoke();
                 runspaceListUsers.Close();
-                StringBuilder stringBuilderGetUsers = new StringBuilder();
 
                 foreach (PSObject psObjectUser in usersCollection)
                 {
-                    string userName = "";
-                    userName = null;
-                    userName = psObjectUser.ToString();
+                    string userName = psObjectUser.ToString();
                     // ToString on a user object gives a path-like identity, and only the text
                     // after the last '/' is kept. When there is no '/', LastIndexOf returns -1 and
                     // Substring(0) keeps the whole string.
@@ -788,7 +775,6 @@ namespace CytaBex
                                     // the equals sign, which XML allows.
                                     strData = strData + sProperty + " = \"";
                                     strData = strData + writestring + " ";
-                                    sPropertyValue = null;
                                     sPropertyValue = "";
                                 }
                             }
@@ -803,9 +789,8 @@ namespace CytaBex
                 userStreamWriter.WriteLine(strData);
                 userStreamWriter.Close();
             }
-            catch (Exception errorMessage)
+            catch (Exception)
             {
-                var e = errorMessage.Message;
                 throw;
             }
         }
@@ -840,13 +825,10 @@ namespace CytaBex
                 pipelineListUsers.Commands.AddScript(sCommand);
                 Collection<PSObject> usersCollection = pipelineListUsers.Invoke();
                 runspaceListUsers.Close();
-                StringBuilder stringBuilderGetUsers = new StringBuilder();
 
                 foreach (PSObject psObjectUser in usersCollection)
                 {
-                    string userName = "";
-                    userName = null;
-                    userName = psObjectUser.ToString();
+                    string userName = psObjectUser.ToString();
                     // This works the same way as the user listing: only the text after the last
                     // '/' of the mailbox identity is kept.
                     int nIndexLastSlash = userName.LastIndexOf('/');
@@ -923,7 +905,6 @@ namespace CytaBex
                                     string writestring = sPropertyValue + "\"";
                                     strData = strData + sProperty + " = \"";
                                     strData = strData + writestring + " ";
-                                    sPropertyValue = null;
                                     sPropertyValue = "";
                                 }
                             }
@@ -938,9 +919,8 @@ namespace CytaBex
                 userStreamWriter.WriteLine(strData);
                 userStreamWriter.Close();
             }
-            catch (Exception errorMessage)
+            catch (Exception)
             {
-                var e = errorMessage.Message;
                 throw;
             }
         }
@@ -958,7 +938,6 @@ namespace CytaBex
             {
                 string sPassword = strpassword;
                 InitialSessionState rsc = InitialSessionState.CreateDefault();
-                PSSnapInException PSError = null;
                 if (isExchangeServer2013())
                 {
                     // The snap-in is imported by the initial session state instead of being loaded
@@ -1153,13 +1132,11 @@ namespace CytaBex
                     pipe.Commands.Add(commandNewMailUser);
                     pipe.Invoke();
                 }
-                pipe = null;
                 rs.Close();
             }
             catch (Exception e)
             {
                 errormessage = e.Message;
-                string test = errormessage;
                 return errormessage;
             }
             return errormessage;
@@ -1192,12 +1169,10 @@ namespace CytaBex
                 {
                     bReturn = true;
                 }
-                pipelineGetUserInformation = null;
                 runspaceGetUserInformation.Close();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string error = e.Message;
                 return bReturn;
             }
             return bReturn;
@@ -1212,7 +1187,6 @@ namespace CytaBex
             try
             {
                 InitialSessionState rsc = InitialSessionState.CreateDefault();
-                PSSnapInException PSError = null;
                 if (isExchangeServer2013())
                 {
                     rsc.ImportPSModule(new[] { "Microsoft.Exchange.Management.PowerShell.E2010" });
@@ -1426,12 +1400,10 @@ namespace CytaBex
                     pipe.Commands.Add(commandNewMailUser);
                     pipe.Invoke();
                 }
-                pipe = null;
                 rs.Close();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var test = e.Message;
                 throw;
             }
         }
@@ -1536,9 +1508,8 @@ namespace CytaBex
                     stringBuilderMountDb.AppendLine(psObject.ToString());
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var test = e.ToString();
                 isSucess = false;
             }
             return isSucess;
@@ -1571,9 +1542,8 @@ namespace CytaBex
                     stringBuilderMountDb.AppendLine(psObject.ToString());
                 }
             }
-            catch (Exception errorMessage)
+            catch (Exception)
             {
-                var test = errorMessage.ToString();
                 isSucess = false;
             }
             return isSucess;
@@ -1607,9 +1577,8 @@ namespace CytaBex
                     stringBuilderMountDb.AppendLine(psObject.ToString());
                 }
             }
-            catch (Exception errorMessage)
+            catch (Exception)
             {
-                var test = errorMessage.ToString();
                 isSucess = false;
             }
             return isSucess;
@@ -1643,9 +1612,8 @@ namespace CytaBex
                     stringBuilderMountDb.AppendLine(psObject.ToString());
                 }
             }
-            catch (Exception errorMessage)
+            catch (Exception)
             {
-                var test=errorMessage.ToString();
                 isSucess = false;
             }
             return isSucess;

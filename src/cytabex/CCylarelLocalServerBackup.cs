@@ -60,7 +60,6 @@ Get-MailboxDataBase";
                 pipeLine.Commands.AddScript(script);
                 Collection<PSObject> PSOutput = pipeLine.Invoke();
                 runSpace.Close();
-                StringBuilder stringBuilder = new StringBuilder();
                 foreach (PSObject obj in PSOutput)
                 {
                     // Properties["Name"] yields null when the object has no such property. Reading
@@ -88,7 +87,6 @@ Get-MailboxDataBase";
                         pipeLine2.Commands.AddScript(script);
                         Collection<PSObject> PSOutput2 = pipeLine2.Invoke();
                         runSpace2.Close();
-                        StringBuilder stringBuilder2 = new StringBuilder();
                         // Both values are reset for each database so that no values from the
                         // previous database leak into this one.
                         strLogPath = "";
@@ -489,7 +487,6 @@ Get-MailboxDataBase";
                 pipeLine3.Commands.AddScript(script);
                 Collection<PSObject> PSOutput3 = pipeLine3.Invoke();
                 runSpace3.Close();
-                StringBuilder stringBuilder3 = new StringBuilder();
                 foreach (PSObject obj3 in PSOutput3)
                 {
                     if (obj3.Properties["Name"].Value != null)
@@ -509,7 +506,6 @@ Get-MailboxDataBase";
                         pipeLine5.Commands.AddScript(script);
                         Collection<PSObject> PSOutput5 = pipeLine5.Invoke();
                         runSpace4.Close();
-                        StringBuilder stringBuilder2 = new StringBuilder();
                         strLogPath = "";
                         strLogInfo = "";
                         foreach (PSObject obj5 in PSOutput5)
@@ -949,7 +945,6 @@ Get-StorageGroup";
                 pipeLine.Commands.AddScript(script);
                 Collection<PSObject> PSOutput = pipeLine.Invoke();
                 runSpace.Close();
-                StringBuilder stringBuilder = new StringBuilder();
                 // Get-StorageGroup is limited to the local host with -Server, so the identities
                 // built below, which prefix the local host name, name every group listed.
                 foreach (PSObject obj in PSOutput)
@@ -978,7 +973,6 @@ Get-StorageGroup";
                         pipeLine2.Commands.AddScript(script);
                         Collection<PSObject> PSOutput2 = pipeLine2.Invoke();
                         runSpace2.Close();
-                        StringBuilder stringBuilder2 = new StringBuilder();
                         strLogPath = "";
                         strLogInfo = "";
                         foreach (PSObject obj2 in PSOutput2)
@@ -1542,7 +1536,7 @@ Get-StorageGroup";
                     stringBuilder.AppendLine(obj.ToString());
                 }
             }
-            catch (Exception eMount)
+            catch (Exception)
             {
                 bStatus = false;
             }
@@ -1582,10 +1576,8 @@ Get-StorageGroup";
                     stringBuilder.AppendLine(obj.ToString());
                 }
             }
-            catch (Exception eMount)
+            catch (Exception)
             {
-                string str = eMount.Message;
-                str = str;
                 bStatus = false;
             }
             return bStatus;
@@ -1614,8 +1606,7 @@ Get-StorageGroup";
                     {
                         if (subkey.Contains("."))
                         {
-                            string SubkeyNumeric = subkey;
-                            SubkeyNumeric = subkey.Substring(1, 2);
+                            string SubkeyNumeric = subkey.Substring(1, 2);
                             if (SubkeyNumeric == "14")
                             {
                                 ExchangeServer2010 = true;
@@ -1649,11 +1640,8 @@ Get-StorageGroup";
                     ((RegistryKey)ExchangeKey).Close();
                 }
             }
-            catch (Exception error)
+            catch (Exception)
             {
-                string str = error.Message;
-                str = str;
-
             }
             return ExchangeServer2010;
         }
@@ -1692,10 +1680,8 @@ Get-StorageGroup";
                 }
                
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string str  = e.Message;
-                str = str;
                 // Failure gives an empty string rather than an exception, so the Server element is
                 // still written with admindisplayversion="".
                 strVersion = "";
@@ -1742,16 +1728,13 @@ get-user" + "\n";
                     pipeLine.Commands.AddScript(script);
                     Collection<PSObject> PSOutput = pipeLine.Invoke();
                     runSpace.Close();
-                    StringBuilder stringBuilder = new StringBuilder();
                     foreach (PSObject obj in PSOutput)
                     {
-                        string strIdentity = "";
-                        strIdentity = null;
                         // The string form of a user object is its identity path. The part after
                         // the last '/' is used as the name. For example, contoso.com/Users/Jane
                         // Doe gives Jane Doe. With no '/', LastIndexOf returns -1 and Substring(0)
                         // keeps the whole string.
-                        strIdentity = obj.ToString();
+                        string strIdentity = obj.ToString();
                         int iPos = strIdentity.LastIndexOf('/');
                         strIdentity = strIdentity.Substring(iPos + 1);
                         // The User opening tag is written without a line end, so the first line
@@ -1842,7 +1825,6 @@ Get-user *username*";
                                                 // The value is cleared before the next property
                                                 // because the collection branch appends with +=
                                                 // instead of assigning.
-                                                strValue = null;
                                                 strValue = "";
                                             }
                                         
@@ -1859,10 +1841,8 @@ Get-user *username*";
                     sw.WriteLine(strRes);
                     sw.Close();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string str1 = e.Message;
-                str1 = str1;
                 throw;
             }
         }
@@ -1901,14 +1881,11 @@ get-Mailbox" + "\n";
                     pipeLine.Commands.AddScript(script);
                     Collection<PSObject> PSOutput = pipeLine.Invoke();
                     runSpace.Close();
-                    StringBuilder stringBuilder = new StringBuilder();
                     foreach (PSObject obj in PSOutput)
                     {
-                        string strIdentity = "";
-                        strIdentity = null ;
                         // The identity is shortened after its last '/' in the same way as for
                         // users. For example, contoso.com/Users/Jane Doe gives Jane Doe.
-                        strIdentity = obj.ToString();
+                        string strIdentity = obj.ToString();
                         int iPos = strIdentity.LastIndexOf('/');
                         strIdentity = strIdentity.Substring(iPos + 1);
                         strRes = "<User Name=\"" + SecurityElement.Escape(strIdentity) + "\">";
@@ -1983,7 +1960,6 @@ Get-Mailbox *username*";
                                             strVal = strValue + "\"";
                                             strRes = strRes + strName + " = \"";
                                             strRes = strRes + strVal + " ";
-                                            strValue = null;
                                             strValue = "";
                                         }
 
@@ -2000,10 +1976,8 @@ Get-Mailbox *username*";
                     sw.WriteLine(strRes);
                     sw.Close();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string str1 = e.Message;
-                str1 = str1;
                 throw;
             }
         }
@@ -2026,7 +2000,6 @@ Get-Mailbox *username*";
                 // If it cannot be imported, the runspace still opens, New-Mailbox fails when the
                 // pipeline runs, and that error is returned as text rather than ignored.
                 InitialSessionState runspaceConfiguration = InitialSessionState.CreateDefault();
-                PSSnapInException warning = null;
 
                 bool ExchangeServer2010 = isExchangeServer2010();
                 if (!ExchangeServer2010)
@@ -2236,13 +2209,11 @@ Get-Mailbox *username*";
                     // runspace is still closed on that path, when rs is disposed.
                     pipeline.Invoke();                  
                 }
-                pipeline = null;
                 rs.Close();
             }
             catch (Exception e)
             {
                 str = e.Message;
-                string str1 = str;
                 return str;
             }
             return str;
@@ -2283,13 +2254,11 @@ Get-Mailbox *username*";
                 // no objects and gives false.
                 if (MailboxInfo.Count != 0)
                     result = true;
-                pipeLine1 = null;
                 runSpace1.Close();
 
             }
-            catch (Exception error)
+            catch (Exception)
             {
-                string strEx = error.Message;
                 return result;
             }
             return result;
@@ -2306,7 +2275,6 @@ Get-Mailbox *username*";
                 // Set-User updates an existing account. The file must identify the account through
                 // an Identity attribute.
                 InitialSessionState runspaceConfiguration = InitialSessionState.CreateDefault();
-                PSSnapInException warning = null;
                 bool ExchangeServer2010 = isExchangeServer2010();
                 if (!ExchangeServer2010)
                 {
@@ -2449,12 +2417,10 @@ Get-Mailbox *username*";
                     // catch below.
                     pipeline.Invoke();                    
                 }
-                pipeline = null;
                 rs.Close();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string str1 = e.Message;
                 throw;
             }
         }
@@ -2565,9 +2531,8 @@ Add-MailboxPermission *user* -user “Administrator” -AccessRights FullAccess
                     stringBuilder.AppendLine(obj.ToString());
                 }
             }
-            catch (Exception eMount)
+            catch (Exception)
             {
-               eMount.ToString();
                 bStatus = false;
             }
             return bStatus;
@@ -2593,15 +2558,13 @@ Add-MailboxPermission *user* -user “Administrator” -AccessRights FullAccess
                 pipeLine2.Commands.AddScript(script);
                 Collection<PSObject> PSOutputs = pipeLine2.Invoke();
                 runSpace2.Close();
-                StringBuilder stringBuilder2 = new StringBuilder();
 
                 foreach (PSObject obj in PSOutputs)
                 {
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string strError = "error " + e.Message;
                 throw;
             }
         }
@@ -2624,15 +2587,13 @@ Add-MailboxPermission *user* -user “Administrator” -AccessRights FullAccess
                 pipeLine2.Commands.AddScript(script);
                 Collection<PSObject> PSOutputs = pipeLine2.Invoke();
                 runSpace2.Close();
-                StringBuilder stringBuilder2 = new StringBuilder();
 
                 foreach (PSObject obj in PSOutputs)
                 {                  
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string strError = "error " + e.Message;
                 throw;
             }
         }
@@ -2659,15 +2620,13 @@ Add-MailboxPermission *user* -user “Administrator” -AccessRights FullAccess
                 pipeLine2.Commands.AddScript(script);
                 Collection<PSObject> PSOutputs = pipeLine2.Invoke();
                 runSpace2.Close();
-                StringBuilder stringBuilder2 = new StringBuilder();
 
                 foreach (PSObject obj in PSOutputs)
                 {
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string strError = "error " + e.Message;
                 throw;
             }
         }
