@@ -724,7 +724,7 @@ namespace CytaBex
                         {
                             sProperty = "";
                             sPropertyValue = "";
-                            sProperty = pro.Name.ToString();
+                            sProperty = pro.Name;
                             string sName = "Name";
                             // Name is left out because it is already written on the User element.
                             // ProtocolSettings is always left out as well.
@@ -866,7 +866,7 @@ namespace CytaBex
                         {
                             sProperty = "";
                             sPropertyValue = "";
-                            sProperty = pro.Name.ToString();
+                            sProperty = pro.Name;
                             string sName = "Name";
                             if (!sProperty.Equals(sName) && (!sProperty.Equals("ProtocolSettings")))
                             {

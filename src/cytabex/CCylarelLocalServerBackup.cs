@@ -1597,7 +1597,7 @@ Get-StorageGroup";
                 // OpenSubKey returns null for an absent key, so the null test guards the second
                 // open and the enumeration. The key is opened read-only because the writable
                 // overload is not used.
-                Object ExchangeKey = rk.OpenSubKey(@"SOFTWARE\Microsoft\exchange");
+                RegistryKey ExchangeKey = rk.OpenSubKey(@"SOFTWARE\Microsoft\exchange");
                 if (ExchangeKey != null)
                 {
                     rk = rk.OpenSubKey(@"SOFTWARE\Microsoft\exchange");                   
@@ -1616,7 +1616,7 @@ Get-StorageGroup";
                         }
                     }
                     rk.Close();
-                    ((RegistryKey)ExchangeKey).Close();
+                    ExchangeKey.Close();
                 }
                 // The check is repeated under the "exchangeserver" key. Either key alone can set
                 // the flag, and nothing below ever clears it back to false once set.
@@ -1637,7 +1637,7 @@ Get-StorageGroup";
                         }
                     }
                     rk.Close();
-                    ((RegistryKey)ExchangeKey).Close();
+                    ExchangeKey.Close();
                 }
             }
             catch (Exception)
