@@ -69,7 +69,7 @@ namespace CytaBex
                         sCommand = "Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue\nGet-MailboxDataBase -Identity \"" + EscapePowerShellValue(databaseName) + "\" -Status | Select LogFolderPath,SystemFolderPath,CircularLoggingEnabled,ZeroDatabasePages,LogFilePrefix,LogFileSize,RecoveryEnabled,OnlineDefragEnabled,IndexCheckingEnabled,EventLogSourceID,LogCheckpointDepth,CommitDefault,DatabaseExtensionSize,PageFragment,PageTempDBMinimum,Server,ServerName,CopyLogFolderPath,CopySystemFolderPath,Recovery,Name,Replicated,HasLocalCopy,CanEnableLocalCopy,CanRunDefaultUpdate,CanRunRestore,StandbyMachines,AdminDisplayName,ExchangeVersion,DistinguishedName,Identity,Guid,ObjectCategory,ObjectClass,WhenChanged,WhenCreated,OriginatingServer,IsValid,PublicFolderDatabase,Mounted,Guid,EdbFilePath";
                         Pipeline pipelineGetDbInf = runspaceGetDbInf.CreatePipeline();
                         pipelineGetDbInf.Commands.AddScript(sCommand);
-                        Collection<PSObject> dblogimformationCollection = pipelineGetDbInf.Invoke();
+                        Collection<PSObject> dbLogInformationCollection = pipelineGetDbInf.Invoke();
                         runspaceGetDbInf.Close();
 
 
@@ -79,7 +79,7 @@ namespace CytaBex
                         // Attributes are appended only when the value is not null, so a database
                         // can be missing some attributes. When the status query returns no rows,
                         // the element holds only Name.
-                        foreach (PSObject psObjectLogFolderPath in dblogimformationCollection)
+                        foreach (PSObject psObjectLogFolderPath in dbLogInformationCollection)
                         {
                             if (psObjectLogFolderPath.Properties["LogFolderPath"].Value != null)
                             {
@@ -594,9 +594,9 @@ namespace CytaBex
                                 if (nVersionCount == 2)
                                 {
 
-                                    string sBilld = "(Build " + sServerVersion.Substring(i + 1) + ")";
+                                    string sBuild = "(Build " + sServerVersion.Substring(i + 1) + ")";
                                     string sVersionP = "Version " + sServerVersion.Remove(i);
-                                    sServerVersion = sVersionP + " " + sBilld;
+                                    sServerVersion = sVersionP + " " + sBuild;
                                 }
                             }
                         }
@@ -613,7 +613,7 @@ namespace CytaBex
         /// when several servers are returned. When the version check fails or the call throws, it
         /// returns an empty string.
         /// </summary>
-        private string GetSeverVersion()
+        private string GetServerVersion()
         {
             string sCommand = "";
             string sExchangeServerVersion = "";
@@ -748,8 +748,8 @@ namespace CytaBex
                                         int Propertylength = sPropertyValue.Length;
                                         if (Propertylength > 0)
                                         {
-                                            char lastcharcter = sPropertyValue[Propertylength - 1];
-                                            if (lastcharcter.Equals(','))
+                                            char lastCharacter = sPropertyValue[Propertylength - 1];
+                                            if (lastCharacter.Equals(','))
                                             { 
                                                 sPropertyValue = sPropertyValue.Remove(Propertylength - 1,1);
                                             }
@@ -884,8 +884,8 @@ namespace CytaBex
                                         int Propertylength = sPropertyValue.Length;
                                         if (Propertylength > 0)
                                         {
-                                            char lastcharcter = sPropertyValue[Propertylength - 1];
-                                            if (lastcharcter.Equals(','))
+                                            char lastCharacter = sPropertyValue[Propertylength - 1];
+                                            if (lastCharacter.Equals(','))
                                             {
                                                 sPropertyValue = sPropertyValue.Remove(Propertylength - 1, 1);
                                             }
@@ -1442,13 +1442,13 @@ namespace CytaBex
                 // Each *user* marker is replaced with the quoted, escaped name, so a name
                 // containing the marker text cannot add a second marker.
                 mycommand = mycommand.Replace("*user*", UserNameVariables);
-                using Runspace runspaceGetDbInf = RunspaceFactory.CreateRunspace();
-                runspaceGetDbInf.Open();
-                Pipeline pipelineGetDbInf = runspaceGetDbInf.CreatePipeline();
-                pipelineGetDbInf.Commands.AddScript(mycommand);
-                pipelineGetDbInf.Commands.Add("Out-String");
-                Collection<PSObject> rightsCollection = pipelineGetDbInf.Invoke();
-                runspaceGetDbInf.Close();
+                using Runspace runspaceSetRights = RunspaceFactory.CreateRunspace();
+                runspaceSetRights.Open();
+                Pipeline pipelineSetRights = runspaceSetRights.CreatePipeline();
+                pipelineSetRights.Commands.AddScript(mycommand);
+                pipelineSetRights.Commands.Add("Out-String");
+                Collection<PSObject> rightsCollection = pipelineSetRights.Invoke();
+                runspaceSetRights.Close();
             }
             catch (Exception e)
             {
@@ -1481,31 +1481,31 @@ namespace CytaBex
             {
                 sBoolean = "$false";
             }
-            string sMountCommand = "";
+            string sSetDbCommand = "";
             if (isExchangeServer2013())
             {
-                sMountCommand = "Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue\n" +
+                sSetDbCommand = "Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue\n" +
                                 "Set-MailboxDatabase -Identity \"" + EscapePowerShellValue(strDatabaseIdentity) + "\" -AllowFileRestore " + sBoolean;
             }
 
             try
             {
-                using Runspace runspaceMountDb = RunspaceFactory.CreateRunspace();
-                runspaceMountDb.Open();
-                Pipeline pipelineMountDb = runspaceMountDb.CreatePipeline();
-                pipelineMountDb.Commands.AddScript(sMountCommand);
-                pipelineMountDb.Commands.Add("Out-String");
-                Collection<PSObject> databaseCollection = pipelineMountDb.Invoke();
-                if (sMountCommand == "")
+                using Runspace runspaceSetDb = RunspaceFactory.CreateRunspace();
+                runspaceSetDb.Open();
+                Pipeline pipelineSetDb = runspaceSetDb.CreatePipeline();
+                pipelineSetDb.Commands.AddScript(sSetDbCommand);
+                pipelineSetDb.Commands.Add("Out-String");
+                Collection<PSObject> databaseCollection = pipelineSetDb.Invoke();
+                if (sSetDbCommand == "")
                 {
                     isSucess = false;
                 }
-                runspaceMountDb.Close();
+                runspaceSetDb.Close();
 
-                StringBuilder stringBuilderMountDb = new StringBuilder();
+                StringBuilder stringBuilderSetDb = new StringBuilder();
                 foreach (PSObject psObject in databaseCollection)
                 {
-                    stringBuilderMountDb.AppendLine(psObject.ToString());
+                    stringBuilderSetDb.AppendLine(psObject.ToString());
                 }
             }
             catch (Exception)
@@ -1517,29 +1517,29 @@ namespace CytaBex
         private bool UpdateEmailAddressPolicy()
         {
             bool isSucess = true;
-            string sMountCommand = "";
+            string sUpdateCommand = "";
 
             if (isExchangeServer2013())
             {
-                sMountCommand = "Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue\nGet-EmailAddressPolicy | Update-EmailAddressPolicy";
+                sUpdateCommand = "Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue\nGet-EmailAddressPolicy | Update-EmailAddressPolicy";
             }
             try
             {
-                using Runspace runspaceMountDb = RunspaceFactory.CreateRunspace();
-                runspaceMountDb.Open();
-                Pipeline pipelineMountDb = runspaceMountDb.CreatePipeline();
-                pipelineMountDb.Commands.AddScript(sMountCommand);
-                pipelineMountDb.Commands.Add("Out-String");
-                Collection<PSObject> databaseCollection = pipelineMountDb.Invoke();
-                if (sMountCommand == "")
+                using Runspace runspaceUpdate = RunspaceFactory.CreateRunspace();
+                runspaceUpdate.Open();
+                Pipeline pipelineUpdate = runspaceUpdate.CreatePipeline();
+                pipelineUpdate.Commands.AddScript(sUpdateCommand);
+                pipelineUpdate.Commands.Add("Out-String");
+                Collection<PSObject> updateCollection = pipelineUpdate.Invoke();
+                if (sUpdateCommand == "")
                 {
                     isSucess = false;
                 }
-                runspaceMountDb.Close();
-                StringBuilder stringBuilderMountDb = new StringBuilder();
-                foreach (PSObject psObject in databaseCollection)
+                runspaceUpdate.Close();
+                StringBuilder stringBuilderUpdate = new StringBuilder();
+                foreach (PSObject psObject in updateCollection)
                 {
-                    stringBuilderMountDb.AppendLine(psObject.ToString());
+                    stringBuilderUpdate.AppendLine(psObject.ToString());
                 }
             }
             catch (Exception)
@@ -1551,30 +1551,30 @@ namespace CytaBex
         private bool UpdateAddressList()
         {
             bool isSucess = true;
-            string sMountCommand = "";
+            string sUpdateCommand = "";
 
             if (isExchangeServer2013())
             {
-                sMountCommand = "Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue\nGet-AddressList | Update-AddressList";
+                sUpdateCommand = "Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue\nGet-AddressList | Update-AddressList";
             }
 
             try
             {
-                using Runspace runspaceMountDb = RunspaceFactory.CreateRunspace();
-                runspaceMountDb.Open();
-                Pipeline pipelineMountDb = runspaceMountDb.CreatePipeline();
-                pipelineMountDb.Commands.AddScript(sMountCommand);
-                pipelineMountDb.Commands.Add("Out-String");
-                Collection<PSObject> databaseCollection = pipelineMountDb.Invoke();
-                if (sMountCommand == "")
+                using Runspace runspaceUpdate = RunspaceFactory.CreateRunspace();
+                runspaceUpdate.Open();
+                Pipeline pipelineUpdate = runspaceUpdate.CreatePipeline();
+                pipelineUpdate.Commands.AddScript(sUpdateCommand);
+                pipelineUpdate.Commands.Add("Out-String");
+                Collection<PSObject> updateCollection = pipelineUpdate.Invoke();
+                if (sUpdateCommand == "")
                 {
                     isSucess = false;
                 }
-                runspaceMountDb.Close();
-                StringBuilder stringBuilderMountDb = new StringBuilder();
-                foreach (PSObject psObject in databaseCollection)
+                runspaceUpdate.Close();
+                StringBuilder stringBuilderUpdate = new StringBuilder();
+                foreach (PSObject psObject in updateCollection)
                 {
-                    stringBuilderMountDb.AppendLine(psObject.ToString());
+                    stringBuilderUpdate.AppendLine(psObject.ToString());
                 }
             }
             catch (Exception)
@@ -1586,30 +1586,30 @@ namespace CytaBex
         private bool UpdateGlobalAddressList()
         {
             bool isSucess = true;
-            string sMountCommand = "";
+            string sUpdateCommand = "";
 
             if (isExchangeServer2013())
             {
-                sMountCommand = "Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue\nGet-GlobalAddressList | Update-GlobalAddressList";
+                sUpdateCommand = "Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue\nGet-GlobalAddressList | Update-GlobalAddressList";
             }
 
             try
             {
-                using Runspace runspaceMountDb = RunspaceFactory.CreateRunspace();
-                runspaceMountDb.Open();
-                Pipeline pipelineMountDb = runspaceMountDb.CreatePipeline();
-                pipelineMountDb.Commands.AddScript(sMountCommand);
-                pipelineMountDb.Commands.Add("Out-String");
-                Collection<PSObject> databaseCollection = pipelineMountDb.Invoke();
-                if (sMountCommand == "")
+                using Runspace runspaceUpdate = RunspaceFactory.CreateRunspace();
+                runspaceUpdate.Open();
+                Pipeline pipelineUpdate = runspaceUpdate.CreatePipeline();
+                pipelineUpdate.Commands.AddScript(sUpdateCommand);
+                pipelineUpdate.Commands.Add("Out-String");
+                Collection<PSObject> updateCollection = pipelineUpdate.Invoke();
+                if (sUpdateCommand == "")
                 {
                     isSucess = false;
                 }
-                runspaceMountDb.Close();
-                StringBuilder stringBuilderMountDb = new StringBuilder();
-                foreach (PSObject psObject in databaseCollection)
+                runspaceUpdate.Close();
+                StringBuilder stringBuilderUpdate = new StringBuilder();
+                foreach (PSObject psObject in updateCollection)
                 {
-                    stringBuilderMountDb.AppendLine(psObject.ToString());
+                    stringBuilderUpdate.AppendLine(psObject.ToString());
                 }
             }
             catch (Exception)
@@ -1628,12 +1628,12 @@ namespace CytaBex
             // address list.
             bool bsuccess = UpdateEmailAddressPolicy();
             bool baddresssuccess = UpdateAddressList();
-            bool bgobaladdresssuccess = UpdateGlobalAddressList();
+            bool bglobaladdresssuccess = UpdateGlobalAddressList();
             if (bsuccess == true)
             {
                 if (baddresssuccess == true)
                 {
-                    if (bgobaladdresssuccess == true)
+                    if (bglobaladdresssuccess == true)
                     {
                         return true;
                     }

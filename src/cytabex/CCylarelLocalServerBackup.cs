@@ -42,7 +42,7 @@ Get-MailboxDataBase";
             script += " -Server " + QuotePowerShell(strMachineName);
             // The version query opens its own runspace and rechecks the registry before any
             // database is listed.
-            string strVersion = GetSeverVersion();
+            string strVersion = GetServerVersion();
             
             try
             {
@@ -932,7 +932,7 @@ Get-StorageGroup";
             {   script = script.Replace("Add-PSSnapin Microsoft.Exchange.Management.Powershell.Admin -erroraction silentlyContinue", "Add-PSSnapin Microsoft.Exchange.Management.Powershell.E2010 -erroraction silentlyContinue"); }
             string strMachineName = Dns.GetHostName();
             script += " -Server " + QuotePowerShell(strMachineName);
-            string strVersion = GetSeverVersion();
+            string strVersion = GetServerVersion();
           
             try
             {
@@ -1650,7 +1650,7 @@ Get-StorageGroup";
         /// This method gets the version of the Exchange server installed.
         /// </summary>
         /// <returns>The version of the Exchange server installed.</returns>
-        private string GetSeverVersion()
+        private string GetServerVersion()
         {
             // Returns the admindisplayversion of the Exchange server, or an empty string when the
             // query fails. Callers place the value directly in the admindisplayversion attribute.
